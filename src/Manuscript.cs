@@ -1,10 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using TMPro;
-using BurlyEngine;
-using BurlyEngine.Components;
-using BurlyCamera;
-using UICamera;
 
 /// <summary>
 /// Class <c>Manuscript</c> is a script component for the MANUSCRIPT prop.
