@@ -16,10 +16,6 @@ public class BurlyCapture : MonoBehaviour {
 
 	private IEnumerator ieCaptureFrames;
 
-	void Awake() {
-		Destroy (this);
-	}
-	
 	void Start () {
 		// Outside test builds the component removes itself.
 		if (!BurlyEngine.Manager.TestBuild) {

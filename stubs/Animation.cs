@@ -105,4 +105,35 @@ namespace UnityEngine {
 		/// <summary> Would pose the object at the current times; nothing is posed here. </summary>
 		public void Sample() { }
 	}
+
+	/// <summary> The current state of an Animator layer. </summary>
+	public struct AnimatorStateInfo {
+		internal string name;
+		public float length { get; internal set; }
+		public float normalizedTime { get; internal set; }
+		/// <summary> With no state machine authored here, an Animator that never played a state matches every name. </summary>
+		public bool IsName(string stateName) => name == null || name == stateName;
+	}
+
+	/// <summary>
+	/// Holds the parameters that scripts set. The state machine is authored in the editor and is not
+	/// here, so states change only through Play.
+	/// </summary>
+	public class Animator : Behaviour {
+		readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
+		string state;
+		float stateTime;
+
+		public float speed { get; set; } = 1f;
+
+		public void SetBool(string name, bool value) => parameters[name] = value;
+		public bool GetBool(string name) => parameters.TryGetValue(name, out object value) && (bool)value;
+		public void SetFloat(string name, float value) => parameters[name] = value;
+		public float GetFloat(string name) => parameters.TryGetValue(name, out object value) ? (float)value : 0f;
+		public void SetTrigger(string name) => parameters[name] = true;
+		public void ResetTrigger(string name) => parameters.Remove(name);
+		public void Play(string stateName) { state = stateName; stateTime = 0f; }
+		public void Update(float deltaTime) => stateTime += deltaTime * speed;
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { name = state, length = 1f, normalizedTime = stateTime };
+	}
 }

@@ -83,6 +83,9 @@ namespace UnityEngine {
 				oneShotEnd = Mathf.Max(oneShotEnd, Clock + clip.length / Mathf.Max(Mathf.Abs(pitch), 1e-6f));
 		}
 
+		/// <summary> Plays at the given time on the AudioSettings.dspTime clock. </summary>
+		public void PlayScheduled(double time) => PlayDelayed(Mathf.Max((float)(time - AudioSettings.dspTime), 0f));
+
 		public void Stop() {
 			Advance();
 			playing = paused = false;
@@ -92,5 +95,10 @@ namespace UnityEngine {
 
 		public void Pause() { Advance(); if (playing) paused = true; }
 		public void UnPause() { Advance(); paused = false; }
+	}
+
+	/// <summary> The audio clock, in seconds since start. </summary>
+	public static class AudioSettings {
+		public static double dspTime => Time.unscaledTime;
 	}
 }

@@ -93,6 +93,13 @@ namespace UnityEngine {
 		/// <summary> Active, and so are all its parents; prefab assets are never in the world. </summary>
 		public bool activeInHierarchy => !destroyed && !asset && activeSelf_ && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
+		/// <summary> Calls the named method on every MonoBehaviour of this object. </summary>
+		public void SendMessage(string methodName) {
+			foreach (Component c in components.ToArray())
+				if (c is MonoBehaviour b)
+					Messages.Send(b, methodName);
+		}
+
 		public void SetActive(bool value) {
 			if (activeSelf_ == value)
 				return;

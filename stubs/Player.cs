@@ -33,6 +33,12 @@ namespace UnityEngine {
 
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
 
+	/// <summary> Waits until the predicate is true, checked once a frame. </summary>
+	public sealed class WaitUntil : YieldInstruction {
+		internal readonly Func<bool> predicate;
+		public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
+	}
+
 	/// <summary> A running coroutine; yielding it waits until it finishes. </summary>
 	public sealed class Coroutine : YieldInstruction {
 		internal enum Phase { Start, Update, EndOfFrame }
@@ -59,6 +65,7 @@ namespace UnityEngine {
 				case WaitForSeconds _: return Time.time >= resumeAt;
 				case Coroutine c:      return c.done;
 				case AsyncOperation o: return o.isDone;
+				case WaitUntil u:      return u.predicate();
 				default:               return true;
 			}
 		}
@@ -104,6 +111,8 @@ namespace UnityEngine.StandIn {
 		public static readonly List<Exception> Errors = new List<Exception>();
 		/// <summary> The host's part of the scene data: called on each placeholder object once it holds its type, to add what a scene would (a touch listener, a camera, a tag). </summary>
 		public static Action<GameObject> Dressing = g => { };
+		/// <summary> The host's part of the scene data: how many placeholders fill an array field of an object's component. </summary>
+		public static Func<Component, string, int> ArrayLength = (owner, field) => 3;
 
 		public static void Log(string line) { Output(line); }
 
@@ -436,8 +445,9 @@ namespace UnityEngine.StandIn {
 				Type element = type.GetElementType();
 				if (!typeof(Object).IsAssignableFrom(element))
 					return Array.CreateInstance(element, 0);
-				Array array = Array.CreateInstance(element, 3);
-				for (int i = 0; i < 3; i++) array.SetValue(Blank(element, name + "_" + i, owner), i);
+				int length = Player.ArrayLength(owner, name);
+				Array array = Array.CreateInstance(element, length);
+				for (int i = 0; i < length; i++) array.SetValue(Blank(element, name + "_" + i, owner), i);
 				return array;
 			}
 			if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) {

@@ -122,6 +122,7 @@ namespace UnityEngine.SceneManagement {
 
 		/// <summary> Removes the scene's objects. </summary>
 		public static bool UnloadScene(string sceneName) {
+			pending.RemoveAll(p => p.scene.name == sceneName);
 			foreach (var pair in owners.ToArray())
 				if (pair.Value.name == sceneName && !pair.Key.persistent && pair.Key.transform.parent == null)
 					Object.Destroy(pair.Key);
@@ -151,7 +152,7 @@ namespace UnityEngine.SceneManagement {
 				loaded.Add(scene);
 				if (mode == LoadSceneMode.Single) active = scene;
 				Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(scene.name.Replace(" ", ""))).FirstOrDefault(t => t != null && typeof(MonoBehaviour).IsAssignableFrom(t));
-				GameObject room = Placeholders.Make("room_" + scene.name, type);
+				GameObject room = Placeholders.Make("room_" + scene.name.Replace(" ", ""), type);
 				owners[room] = scene;
 				op.done = true;
 				Player.Log("Scene loaded: " + scene.name);

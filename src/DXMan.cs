@@ -1,0 +1,5 @@
+using UnityEngine;
+
+// Skeleton: to be written.
+public class DXMan : Prop {
+}

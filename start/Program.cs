@@ -1,0 +1,127 @@
+// Example host for the game on the Unity stand-in (stubs/): it makes the first scene, pumps
+// frames, feeds the touches given on the command line or in an input file, and prints each room
+// loaded, each dialogue line shown and each time the state is saved.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+
+public static class Program {
+	const float FrameTime = 1f / 30f;
+
+	/// <summary> Arrays whose scenes hold more than the stand-in's three entries. </summary>
+	static readonly Dictionary<string, int> SceneArrays = new Dictionary<string, int> {
+		{ "rainLines", 38 }, { "mermaids", 6 },
+	};
+
+	static string savePath;
+	static DateTime lastSave;
+
+	/// <summary>
+	/// Starts the engine afresh, adds what the scenes would hold to each object the stand-in
+	/// makes, and loads the first scene (the splash screen).
+	/// </summary>
+	public static void Setup(Action<string> output) {
+		Player.Reset();
+		Player.Output = output;
+		Player.Dressing = Dress;
+		Player.ArrayLength = (owner, field) => SceneArrays.TryGetValue(field, out int length) ? length : 3;
+		savePath = Path.Combine(Application.persistentDataPath, "savedGame.json");
+		lastSave = File.Exists(savePath) ? File.GetLastWriteTimeUtc(savePath) : DateTime.MinValue;
+		SceneManager.LoadScene(0);
+	}
+
+	/// <summary> The scene data: touch listeners, animation and sound on every object, cameras where the game needs them. </summary>
+	static void Dress(GameObject g) {
+		if (g.GetComponent<TouchListener>() == null) g.AddComponent<TouchListener>();
+		if (g.GetComponent<Animation>() == null) g.AddComponent<Animation>();
+		if (g.GetComponent<AudioSource>() == null) g.AddComponent<AudioSource>();
+		if (g.GetComponent<Actor>() != null && g.GetComponent<Animator>() == null) g.AddComponent<Animator>();
+		if (g.GetComponent<BurlyCamera>() != null) {
+			if (g.GetComponent<Camera>() == null) g.AddComponent<Camera>();
+			g.tag = "MainCamera";
+		}
+	}
+
+	/// <summary> Runs one frame and prints a save when the save file changed. </summary>
+	public static void Frame() {
+		Player.Frame(FrameTime);
+		if (File.Exists(savePath) && File.GetLastWriteTimeUtc(savePath) != lastSave) {
+			lastSave = File.GetLastWriteTimeUtc(savePath);
+			Player.Log("State saved");
+		}
+	}
+
+	public static void Wait(float seconds) {
+		for (float t = 0f; t < seconds; t += FrameTime)
+			Frame();
+	}
+
+	/// <summary> Runs until the room's object exists, for at most maxSeconds. </summary>
+	public static bool WaitForRoom(string room, float maxSeconds = 120f) {
+		for (float t = 0f; t < maxSeconds; t += FrameTime) {
+			if (GameObject.Find("room_" + room.Replace(" ", "")) != null)
+				return true;
+			Frame();
+		}
+		return false;
+	}
+
+	/// <summary> A screen point: "x y", or the name of an object to touch in its middle. </summary>
+	static Vector2 Point(string[] words, int at, out int next) {
+		if (at + 1 < words.Length && float.TryParse(words[at], out float x) && float.TryParse(words[at + 1], out float y)) {
+			next = at + 2;
+			return new Vector2(x, y);
+		}
+		next = at + 1;
+		GameObject target = GameObject.Find(words[at]);
+		if (target == null)
+			throw new ArgumentException("no object named " + words[at]);
+		return Player.ScreenPointOf(target);
+	}
+
+	/// <summary>
+	/// One command: "tap x y" or "tap name"; "drag from to" with points as in tap; "wait
+	/// seconds"; "room name" waits for the room to load.
+	/// </summary>
+	public static void Run(string command) {
+		string[] words = command.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+		if (words.Length == 0 || words[0].StartsWith("#"))
+			return;
+		Player.Log("> " + command);
+		switch (words[0]) {
+			case "tap":
+				Player.Tap(Point(words, 1, out _));
+				Wait(0.2f);
+				break;
+			case "drag":
+				Vector2 from = Point(words, 1, out int next);
+				Player.Drag(from, Point(words, next, out _), 15);
+				Wait(0.7f);
+				break;
+			case "wait":
+				Wait(float.Parse(words[1]));
+				break;
+			case "room":
+				if (!WaitForRoom(string.Join(" ", words.Skip(1))))
+					Player.Log("room not loaded: " + string.Join(" ", words.Skip(1)));
+				break;
+			default:
+				throw new ArgumentException("unknown command: " + command);
+		}
+	}
+
+	/// <summary> Arguments: an input file of commands, or the commands themselves separated by ";". </summary>
+	public static int Main(string[] args) {
+		Setup(Console.WriteLine);
+		string input = string.Join(" ", args);
+		string[] commands = File.Exists(input) ? File.ReadAllLines(input) : input.Split(';');
+		Wait(1f);
+		foreach (string command in commands)
+			Run(command.Trim());
+		return Player.Errors.Count == 0 ? 0 : 1;
+	}
+}
