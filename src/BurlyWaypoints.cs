@@ -35,7 +35,8 @@ public class BurlyWaypoints {
 		public Waypoint[] Waypoints {
 			get {
 				if (waypoints == null || waypoints.Length == 0) {
-					waypoints = Load(SceneManager.GetActiveScene().name.Replace(" ", ""));
+					string sceneName = SceneManager.GetActiveScene().name;
+					waypoints = Load(sceneName == null ? null : sceneName.Replace(" ", ""));
 				}
 				return waypoints;
 			}

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
@@ -17,6 +18,9 @@ public static class Program {
 		{ "rainLines", 38 }, { "mermaids", 6 },
 	};
 
+	/// <summary> The world size of a room, which its collider spans. </summary>
+	static readonly Vector2 RoomSize = new Vector2(6144f, 1536f);
+
 	static string savePath;
 	static DateTime lastSave;
 
@@ -25,6 +29,8 @@ public static class Program {
 	/// makes, and loads the first scene (the splash screen).
 	/// </summary>
 	public static void Setup(Action<string> output) {
+		// The player loads the game's scripts before the first scene.
+		AppDomain.CurrentDomain.Load(typeof(SplashScreen).Assembly.GetName());
 		Player.Reset();
 		Player.Output = output;
 		Player.Dressing = Dress;
@@ -38,12 +44,26 @@ public static class Program {
 	static void Dress(GameObject g) {
 		if (g.GetComponent<TouchListener>() == null) g.AddComponent<TouchListener>();
 		if (g.GetComponent<Animation>() == null) g.AddComponent<Animation>();
-		if (g.GetComponent<AudioSource>() == null) g.AddComponent<AudioSource>();
+		if (g.GetComponent<AudioSource>() == null && !PartOfEngine(g.transform))
+			g.AddComponent<AudioSource>();
 		if (g.GetComponent<Actor>() != null && g.GetComponent<Animator>() == null) g.AddComponent<Animator>();
+		if (g.GetComponent<Room>() != null)
+			g.GetComponent<BoxCollider2D>().size = RoomSize;
+		MaskShape shape = g.GetComponent<MaskShape>();
+		if (shape != null && shape.MaskLeft != null)
+			typeof(MaskHalf).GetField("isLeftHalf", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(shape.MaskLeft, true);
 		if (g.GetComponent<BurlyCamera>() != null) {
 			if (g.GetComponent<Camera>() == null) g.AddComponent<Camera>();
 			g.tag = "MainCamera";
 		}
+	}
+
+	/// <summary> The engine's own objects (the mask, the dialogue and the camera) carry no sound. </summary>
+	static bool PartOfEngine(Transform t) {
+		for (; t != null; t = t.parent)
+			if (t.GetComponent<BurlyMask>() != null || t.GetComponent<DXMan>() != null || t.GetComponent<BurlyCamera>() != null || t.GetComponent<BurlyEngine>() != null)
+				return true;
+		return false;
 	}
 
 	/// <summary> Runs one frame and prints a save when the save file changed. </summary>

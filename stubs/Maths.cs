@@ -391,6 +391,7 @@ namespace UnityEngine {
 	public class AnimationCurve {
 		Keyframe[] keyList;
 
+		public AnimationCurve() : this(new Keyframe[0]) { }
 		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
 		/// <summary> A copy of the keys, in time order. </summary>

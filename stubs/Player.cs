@@ -441,6 +441,8 @@ namespace UnityEngine.StandIn {
 		static bool IsEngine(Type t) => t.Assembly == typeof(Object).Assembly;
 
 		static object Blank(Type type, string name, Component owner) {
+			if (type == typeof(string))
+				return string.Empty;
 			if (type.IsArray) {
 				Type element = type.GetElementType();
 				if (!typeof(Object).IsAssignableFrom(element))
