@@ -18,6 +18,11 @@ public static class Program {
 		{ "rainLines", 38 }, { "mermaids", 6 },
 	};
 
+	/// <summary> Numbers that scenes set and that the stand-in would leave at zero, by field name. </summary>
+	static readonly Dictionary<string, int> SceneNumbers = new Dictionary<string, int> {
+		{ "numSeabirds", 5 },
+	};
+
 	/// <summary> The world size of a room, which its collider spans. </summary>
 	static readonly Vector2 RoomSize = new Vector2(6144f, 1536f);
 
@@ -40,13 +45,18 @@ public static class Program {
 		SceneManager.LoadScene(0);
 	}
 
-	/// <summary> The scene data: touch listeners, animation and sound on every object, cameras where the game needs them. </summary>
+	/// <summary> The scene data: touch listeners, vector art, animation and sound on every object, cameras where the game needs them. </summary>
 	static void Dress(GameObject g) {
 		if (g.GetComponent<TouchListener>() == null) g.AddComponent<TouchListener>();
 		if (g.GetComponent<Animation>() == null) g.AddComponent<Animation>();
+		if (g.GetComponent<SVGImporter.SVGRenderer>() == null) g.AddComponent<SVGImporter.SVGRenderer>();
 		if (g.GetComponent<AudioSource>() == null && !PartOfEngine(g.transform))
 			g.AddComponent<AudioSource>();
 		if (g.GetComponent<Actor>() != null && g.GetComponent<Animator>() == null) g.AddComponent<Animator>();
+		foreach (MonoBehaviour behaviour in g.GetComponents<MonoBehaviour>())
+			foreach (FieldInfo field in behaviour.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance))
+				if (field.FieldType == typeof(int) && SceneNumbers.TryGetValue(field.Name, out int number))
+					field.SetValue(behaviour, number);
 		if (g.GetComponent<Room>() != null)
 			g.GetComponent<BoxCollider2D>().size = RoomSize;
 		MaskShape shape = g.GetComponent<MaskShape>();

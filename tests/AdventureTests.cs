@@ -1,0 +1,49 @@
+using UnityEngine;
+using Xunit;
+
+public class AdventureTests : GameTest {
+	/// <summary> Waits for input, drags the mask to the bottle and taps the bottle. </summary>
+	void StartNewGame() {
+		RunUntil(() => BurlyEngine.Manager.InputManager.InputActive, 15f, "input not enabled");
+		Program.Run("drag 960 900 1620 900");
+		Program.Wait(3f);
+		Program.Run("tap bottle");
+	}
+
+	[Fact]
+	public void NewGameLoadsFishingVillageAndASecondStartContinuesIt() {
+		StartGame();
+		StartNewGame();
+		Assert.True(Program.WaitForRoom("Fishing Village", 20f));
+		RunUntil(() => log.Contains("State saved"), 5f, "state not saved");
+		Assert.True((bool)State.GameSettings["gameInProgress"]);
+		Assert.Equal(1, State.NumAdventures);
+		NoErrors();
+
+		StartGame();
+		Assert.True((bool)State.GameSettings["gameInProgress"]);
+		Assert.Equal("Fishing Village", State.GameSettings["savedRoom"]);
+		Assert.True(Program.WaitForRoom("Fishing Village", 20f));
+		NoErrors();
+	}
+
+	[Fact]
+	public void TheBottleStartsNothingUntilTheMaskIsAtIt() {
+		StartGame();
+		RunUntil(() => BurlyEngine.Manager.InputManager.InputActive, 15f, "input not enabled");
+		Program.Run("tap bottle");
+		Program.Wait(8f);
+		Assert.Null(GameObject.Find("room_FishingVillage"));
+		Assert.False((bool)State.GameSettings["gameInProgress"]);
+	}
+
+	[Fact]
+	public void FishingVillageSaysItsFirstLinesInTheChosenLanguage() {
+		StartGame();
+		BurlyEngine.Manager.LanguageCode = "FR";
+		StartNewGame();
+		Assert.True(Program.WaitForRoom("Fishing Village", 20f));
+		RunUntil(() => log.Contains("DX MAPN_0001: [FR MAPN_0001]"), 10f, "first line not shown");
+		NoErrors();
+	}
+}
