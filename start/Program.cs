@@ -23,6 +23,11 @@ public static class Program {
 		{ "numSeabirds", 5 },
 	};
 
+	/// <summary> Where each door leads, by the door's name in its room. </summary>
+	static readonly Dictionary<string, string> DoorDestinations = new Dictionary<string, string> {
+		{ "bakeryDoor", "Bakery" }, { "blacksmitheryDoor", "Blacksmithery" }, { "door", "Fishing Village" },
+	};
+
 	/// <summary> The world size of a room, which its collider spans. </summary>
 	static readonly Vector2 RoomSize = new Vector2(6144f, 1536f);
 
@@ -57,6 +62,8 @@ public static class Program {
 			foreach (FieldInfo field in behaviour.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance))
 				if (field.FieldType == typeof(int) && SceneNumbers.TryGetValue(field.Name, out int number))
 					field.SetValue(behaviour, number);
+		if (g.GetComponent<Door>() != null && DoorDestinations.TryGetValue(g.name, out string destination))
+			typeof(Door).GetField("destination", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(g.GetComponent<Door>(), destination);
 		if (g.GetComponent<Room>() != null)
 			g.GetComponent<BoxCollider2D>().size = RoomSize;
 		MaskShape shape = g.GetComponent<MaskShape>();

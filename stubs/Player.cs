@@ -389,7 +389,9 @@ namespace UnityEngine.StandIn {
 		static readonly Dictionary<Type, Component> prefabs = new Dictionary<Type, Component>();
 		static int depth, building, count;
 
-		internal static void Reset() { prefabs.Clear(); count = 0; }
+		/// <summary> Assets by type and name: every scene that names an asset gets the same one, as from the project. </summary>
+		static readonly Dictionary<(Type, string), Object> assets = new Dictionary<(Type, string), Object>();
+		internal static void Reset() { prefabs.Clear(); assets.Clear(); count = 0; }
 
 		/// <summary> Public and [SerializeField] fields declared on this type. </summary>
 		internal static IEnumerable<FieldInfo> SerializedFields(Type t) =>
@@ -459,14 +461,17 @@ namespace UnityEngine.StandIn {
 				var g = new GameObject(name);
 				g.SetActive(false);
 				g.transform.SetParent(owner.transform, false);
-				g.transform.localPosition = new Vector3(3f * ++count, 0f, 0f);
+				g.transform.position = new Vector3(3f * ++count, 0f, 0f);
 				Dress(g, type == typeof(GameObject) ? null : type);
 				g.SetActive(true);
 				return type == typeof(GameObject) ? (object)g : g.GetComponent(type);
 			}
 			if (typeof(Object).IsAssignableFrom(type) && !type.IsAbstract) {
-				var asset = (Object)Activator.CreateInstance(type);
-				asset.name = name;
+				if (!assets.TryGetValue((type, name), out Object asset)) {
+					asset = (Object)Activator.CreateInstance(type);
+					asset.name = name;
+					assets[(type, name)] = asset;
+				}
 				return asset;
 			}
 			if (type.IsClass && type.IsSerializable && type != typeof(string) && !type.IsAbstract && !type.IsGenericType) {

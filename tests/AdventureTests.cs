@@ -47,3 +47,28 @@ public class AdventureTests : GameTest {
 		NoErrors();
 	}
 }
+
+public class FishingVillageTests : GameTest {
+	[Fact]
+	public void ItsDoorsLeadIntoBakeryAndBlacksmitheryAndBack() {
+		StartGame();
+		RunUntil(() => BurlyEngine.Manager.InputManager.InputActive, 15f, "input not enabled");
+		Program.Run("drag 960 900 1620 900");
+		Program.Wait(3f);
+		Program.Run("tap bottle");
+		Assert.True(Program.WaitForRoom("Fishing Village", 20f));
+		RunUntil(() => BurlyEngine.Manager.InputManager.InputActive, 90f, "map narrative did not end");
+
+		foreach (string room in new[] { "Bakery", "Blacksmithery" }) {
+			Program.Run("tap " + room.ToLower() + "Door");
+			Assert.True(Program.WaitForRoom(room, 30f), room + " not loaded");
+			RunUntil(() => (string)State.GameSettings["savedRoom"] == room, 1f, room + " not saved");
+			Program.Wait(15f);
+			Program.Run("tap door");
+			Assert.True(Program.WaitForRoom("Fishing Village", 30f), "no way back from " + room);
+			Assert.Equal(room, State.PreviousRoom);
+			Program.Wait(5f);
+		}
+		NoErrors();
+	}
+}
