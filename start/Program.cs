@@ -15,7 +15,7 @@ public static class Program {
 
 	/// <summary> Arrays whose scenes hold more than the stand-in's three entries. </summary>
 	static readonly Dictionary<string, int> SceneArrays = new Dictionary<string, int> {
-		{ "rainLines", 38 }, { "mermaids", 6 },
+		{ "rainLines", 38 }, { "mermaids", 6 }, { "slides", 8 },
 	};
 
 	/// <summary> Numbers that scenes set and that the stand-in would leave at zero, by field name. </summary>

@@ -385,7 +385,7 @@ namespace UnityEngine.StandIn {
 	/// field named as a prefab, gets a prefab asset that Instantiate copies into the world.
 	/// </summary>
 	static class Placeholders {
-		const int MaxDepth = 3;
+		const int MaxDepth = 4;
 		static readonly Dictionary<Type, Component> prefabs = new Dictionary<Type, Component>();
 		static int depth, building, count;
 

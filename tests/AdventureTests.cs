@@ -72,3 +72,14 @@ public class FishingVillageTests : GameTest {
 		NoErrors();
 	}
 }
+
+public class CreditsTests : GameTest {
+	[Fact]
+	public void CreditsRunToTheNextAdventure() {
+		StartGame();
+		UnityEngine.SceneManagement.SceneManager.LoadScene("Credits");
+		Assert.True(Program.WaitForRoom("Credits", 5f));
+		Assert.True(Program.WaitForRoom("Fishing Village", 90f), string.Join("\n", log));
+		NoErrors();
+	}
+}
