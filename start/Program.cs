@@ -57,6 +57,8 @@ public static class Program {
 		if (g.GetComponent<SVGImporter.SVGRenderer>() == null) g.AddComponent<SVGImporter.SVGRenderer>();
 		if (g.GetComponent<AudioSource>() == null && !PartOfEngine(g.transform))
 			g.AddComponent<AudioSource>();
+		if (g.GetComponent<AudioSource>() != null && g.GetComponent<AudioSource>().clip == null)
+			g.GetComponent<AudioSource>().clip = new AudioClip { name = g.name };
 		if (g.GetComponent<Actor>() != null && g.GetComponent<Animator>() == null) g.AddComponent<Animator>();
 		foreach (MonoBehaviour behaviour in g.GetComponents<MonoBehaviour>())
 			foreach (FieldInfo field in behaviour.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance))
