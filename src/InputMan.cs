@@ -2,9 +2,10 @@ using UnityEngine;
 
 /// <summary>
 /// Reads the first touch (or the mouse) each frame and hands it to a TouchListener. A touch that
-/// begins on a listener's collider belongs to that listener, which hears it while the touch stays
-/// over it, or for the rest of the touch if it takes focus. A touch that begins on no listener
-/// belongs to the player (the mask) for the whole touch. Positions are screen pixels.
+/// begins on a listener's collider belongs to that listener, which hears it as one tap when it
+/// begins, or for the rest of the touch if it takes focus (after ReleaseFocus, while the touch
+/// stays over it). A touch that begins on no listener belongs to the player (the mask) for the
+/// whole touch. Positions are screen pixels.
 /// </summary>
 public class InputMan : MonoBehaviour {
 	private const    int    defaultLayerMask = 1 << 0;
@@ -77,7 +78,8 @@ public class InputMan : MonoBehaviour {
 		
 		TouchInfo     touch  = touchInfo;
 		TouchListener holder = touch.Listener;
-		bool          hears  = focus != null || holder == player || Raycast() == holder;
+		bool          hears  = focus != null || holder == player || inputPhase == TouchPhase.Began ||
+		                       (holder.focusWhenTouched && Raycast() == holder);
 		
 		if (inputPhase == TouchPhase.Ended || inputPhase == TouchPhase.Canceled) {
 			touchInfo = null;

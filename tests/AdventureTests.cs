@@ -83,3 +83,24 @@ public class CreditsTests : GameTest {
 		NoErrors();
 	}
 }
+
+public class DemoCreditsTests : GameTest {
+	[Fact]
+	public void ButtonsOpenTheirPagesAndRestartResetsToTheMainMenu() {
+		StartGame();
+		State.GameStarted();
+		UnityEngine.SceneManagement.SceneManager.LoadScene("Demo Credits");
+		Assert.True(Program.WaitForRoom("Demo Credits", 5f));
+		RunUntil(() => BurlyEngine.Manager.InputManager.InputActive, 10f, "input not enabled");
+
+		Program.Run("tap preorderButton");
+		Program.Run("tap newsletterButton");
+		Assert.Equal(new[] { "https://store.example/preorder", "https://newsletter.example/signup" }, Application.OpenedURLs);
+
+		Program.Run("tap restartButton");
+		Assert.True(Program.WaitForRoom("Main Menu", 10f));
+		Assert.False((bool)State.GameSettings["gameInProgress"]);
+		Assert.Equal(1, State.NumAdventures);
+		NoErrors();
+	}
+}
