@@ -104,3 +104,24 @@ public class DemoCreditsTests : GameTest {
 		NoErrors();
 	}
 }
+
+public class MapTests : GameTest {
+	[Fact]
+	public void TheFirstAdventureOpensWithTheMapNarrativeOnce() {
+		StartGame();
+		RunUntil(() => BurlyEngine.Manager.InputManager.InputActive, 15f, "input not enabled");
+		Program.Run("drag 960 900 1620 900");
+		Program.Wait(3f);
+		Program.Run("tap bottle");
+		Assert.True(Program.WaitForRoom("Fishing Village", 20f));
+		RunUntil(() => (bool)State.GetValue("FishingVillage", "didMapNarrative"), 90f, "map narrative did not end");
+		Assert.Equal(new[] { "MAPN_0001", "MAPN_0002", "MAPN_0003", "MAPN_0004", "MAPN_0005" },
+		             log.FindAll(line => line.StartsWith("DX MAPN")).ConvertAll(line => line.Substring(3, 9)));
+		NoErrors();
+
+		StartGame();
+		Assert.True(Program.WaitForRoom("Fishing Village", 20f));
+		Program.Wait(20f);
+		Assert.DoesNotContain(log, line => line.StartsWith("DX MAPN"));
+	}
+}
