@@ -125,3 +125,42 @@ public class MapTests : GameTest {
 		Assert.DoesNotContain(log, line => line.StartsWith("DX MAPN"));
 	}
 }
+
+public class ShopTests : GameTest {
+	void Enter(string room) {
+		UnityEngine.SceneManagement.SceneManager.LoadScene(room);
+		Assert.True(Program.WaitForRoom(room, 5f));
+		Program.Wait(10f);
+	}
+
+	[Fact]
+	public void TheBakerTellsHisStoryThenItsRepriseAndALaterAdventureItsReplay() {
+		StartGame();
+		State.GameStarted();
+		Enter("Bakery");
+		Program.Run("tap baker");
+		RunUntil(() => (bool)State.GetValue("Bakery", "talkedToBaker"), 60f, "narrative did not end");
+		Assert.Contains("DX BAKE_0001: [EN BAKE_0001]", log);
+		Program.Wait(3f);
+		Program.Run("tap baker");
+		RunUntil(() => log.Contains("DX BKRP_0001: [EN BKRP_0001]"), 20f, "no reprise");
+
+		State.GameStarted();
+		Enter("Bakery");
+		Program.Run("tap baker");
+		RunUntil(() => (bool)State.GetValue("Bakery", "talkedToBakerReplay"), 60f, "replay did not end");
+		Assert.Contains("DX BAKR_0001: [EN BAKR_0001]", log);
+		NoErrors();
+	}
+
+	[Fact]
+	public void TheBlacksmithTellsHisStory() {
+		StartGame();
+		State.GameStarted();
+		Enter("Blacksmithery");
+		Program.Run("tap blacksmith");
+		RunUntil(() => (bool)State.GetValue("Blacksmithery", "talkedToBlacksmith"), 60f, "narrative did not end");
+		Assert.Contains("DX BLAK_0001: [EN BLAK_0001]", log);
+		NoErrors();
+	}
+}
