@@ -393,6 +393,22 @@ public class BurlyMask : Prop {
 			if (!(disableLeftDrag && touchedMask == MaskLeft)) {
 				touchedMask.Drag(distance);
 			}
+			// A left half that cannot be dragged opens and closes with the right one.
+			if (disableLeftDrag && touchedMask == MaskRight) {
+				MaskLeft.Drag(-distance);
+			}
+			// Dragging the right half on past its max pans the camera right with the men alongside;
+			// dragging it back stops the pan.
+			if (moveMenWhenPrimaryAtMax && touchedMask == MaskRight && MaskRight.AtMax && controllingCamera) {
+				if (distance > 0.0f && (!camera.IsMoving || camera.MovingToPoint)) {
+					camera.Pan(Vector2.right);
+				} else if (distance < 0.0f && camera.IsMoving && !camera.MovingToPoint) {
+					camera.Rest();
+				}
+				if (distance > 0.0f && controllingBurlyMen && burlyMen != null && !burlyMen.IsMoving) {
+					StartCoroutine(MoveMenTo(MaskRight.CenterPoint.x + uiCamera.Width, null, null));
+				}
+			}
 			return;
 		}
 		
@@ -404,10 +420,18 @@ public class BurlyMask : Prop {
 		
 		// The window's centre stays on screen.
 		X = Mathf.Clamp(X + distance, uiCamera.LeftBound, uiCamera.RightBound);
+		// Where the window keeps its waypoint, pushing it against a screen edge pans the camera
+		// that way until the release sends it back.
+		if (returnToCurrentWaypoint && controllingCamera && !camera.IsMoving && ((X <= uiCamera.LeftBound && !camera.AtLeftBound) || (X >= uiCamera.RightBound && !camera.AtRightBound))) {
+			camera.Pan(distance > 0.0f ? Vector2.right : Vector2.left);
+		}
 	}
 	
 	private void Release() {
 		if (touchedMask != null) {
+			if (moveMenWhenPrimaryAtMax && camera.IsMoving && !camera.MovingToPoint) {
+				camera.Rest();
+			}
 			if (moveMenWhenPrimaryAtMax && touchedMask == MaskRight && MaskRight.AtMax && controllingBurlyMen && burlyMen != null) {
 				StartCoroutine(MoveMenTo(MaskRight.CenterPoint.x, null, null));
 			}

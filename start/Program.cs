@@ -23,9 +23,21 @@ public static class Program {
 		{ "numSeabirds", 5 },
 	};
 
+	/// <summary> Where scenes place objects, by name: the storm's row of mermaids and its shield. </summary>
+	static readonly Dictionary<string, Vector2> ScenePositions = new Dictionary<string, Vector2> {
+		{ "mermaids_0", new Vector2(-364.5f, 0f) }, { "mermaids_1", new Vector2(0f, 0f) }, { "mermaids_2", new Vector2(365.5f, 0f) },
+		{ "mermaids_3", new Vector2(730.5f, 0f) }, { "mermaids_4", new Vector2(1095.5f, 0f) }, { "mermaids_5", new Vector2(1460.5f, 0f) },
+		{ "shield", Vector2.zero },
+	};
+
 	/// <summary> Where each door leads, by the door's name in its room. </summary>
 	static readonly Dictionary<string, string> DoorDestinations = new Dictionary<string, string> {
 		{ "bakeryDoor", "Bakery" }, { "blacksmitheryDoor", "Blacksmithery" }, { "door", "Fishing Village" },
+	};
+
+	/// <summary> Objects a scene gives no touch listener (the brothers get theirs from The Draug's race; the storm's screen-wide quads let touches through). </summary>
+	static readonly HashSet<string> NoTouchListener = new HashSet<string> {
+		"steadyBeard", "braveBeard", "hastyBeard", "stormQuad", "stormMask",
 	};
 
 	/// <summary> The world size of a room, which its collider spans. </summary>
@@ -44,6 +56,7 @@ public static class Program {
 		Player.Reset();
 		Player.Output = output;
 		Player.Dressing = Dress;
+		Player.AnimationEvents["RaiseArms"] = "FiddleAppears";
 		Player.ArrayLength = (owner, field) => SceneArrays.TryGetValue(field, out int length) ? length : 3;
 		savePath = Path.Combine(Application.persistentDataPath, "savedGame.json");
 		lastSave = File.Exists(savePath) ? File.GetLastWriteTimeUtc(savePath) : DateTime.MinValue;
@@ -52,7 +65,8 @@ public static class Program {
 
 	/// <summary> The scene data: touch listeners, vector art, animation and sound on every object, cameras where the game needs them. </summary>
 	static void Dress(GameObject g) {
-		if (g.GetComponent<TouchListener>() == null) g.AddComponent<TouchListener>();
+		// A mask half is touched through the mask's own listener, so it holds none itself.
+		if (g.GetComponent<TouchListener>() == null && g.GetComponent<MaskHalf>() == null && !NoTouchListener.Contains(g.name)) g.AddComponent<TouchListener>();
 		if (g.GetComponent<Animation>() == null) g.AddComponent<Animation>();
 		if (g.GetComponent<SVGImporter.SVGRenderer>() == null) g.AddComponent<SVGImporter.SVGRenderer>();
 		if (g.GetComponent<AudioSource>() == null && !PartOfEngine(g.transform))
@@ -68,9 +82,18 @@ public static class Program {
 			typeof(Door).GetField("destination", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(g.GetComponent<Door>(), destination);
 		if (g.GetComponent<Room>() != null)
 			g.GetComponent<BoxCollider2D>().size = RoomSize;
+		if (ScenePositions.TryGetValue(g.name, out Vector2 position))
+			g.transform.position = position;
 		MaskShape shape = g.GetComponent<MaskShape>();
 		if (shape != null && shape.MaskLeft != null)
 			typeof(MaskHalf).GetField("isLeftHalf", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(shape.MaskLeft, true);
+		// The halves hold the window's edges, 150 units either side of its middle; each is touched on a strip
+		// 100 units wide, as high as the screen.
+		if (shape != null && shape.MaskLeft != null && shape.MaskRight != null)
+			foreach (MaskHalf half in new[] { shape.MaskLeft, shape.MaskRight }) {
+				half.transform.localPosition = new Vector3(half == shape.MaskLeft ? -150f : 150f, 0f, 0f);
+				half.GetComponent<BoxCollider2D>().size = new Vector2(100f, 1536f);
+			}
 		if (g.GetComponent<BurlyCamera>() != null) {
 			if (g.GetComponent<Camera>() == null) g.AddComponent<Camera>();
 			g.tag = "MainCamera";
@@ -124,7 +147,7 @@ public static class Program {
 
 	/// <summary>
 	/// One command: "tap x y" or "tap name"; "drag from to" with points as in tap; "wait
-	/// seconds"; "room name" waits for the room to load.
+	/// seconds"; "load name" loads a scene; "room name" waits for the room to load.
 	/// </summary>
 	public static void Run(string command) {
 		string[] words = command.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
@@ -143,6 +166,10 @@ public static class Program {
 				break;
 			case "wait":
 				Wait(float.Parse(words[1]));
+				break;
+			case "load":
+				SceneManager.LoadScene(string.Join(" ", words.Skip(1)));
+				Wait(0.1f);
 				break;
 			case "room":
 				if (!WaitForRoom(string.Join(" ", words.Skip(1))))

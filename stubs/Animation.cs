@@ -130,7 +130,12 @@ namespace UnityEngine {
 		public bool GetBool(string name) => parameters.TryGetValue(name, out object value) && (bool)value;
 		public void SetFloat(string name, float value) => parameters[name] = value;
 		public float GetFloat(string name) => parameters.TryGetValue(name, out object value) ? (float)value : 0f;
-		public void SetTrigger(string name) => parameters[name] = true;
+		/// <summary> Sets the trigger; the event that the host names for it (a clip's animation event) is sent at once. </summary>
+		public void SetTrigger(string name) {
+			parameters[name] = true;
+			if (StandIn.Player.AnimationEvents.TryGetValue(name, out string message))
+				gameObject.SendMessage(message);
+		}
 		public void ResetTrigger(string name) => parameters.Remove(name);
 		public void Play(string stateName) { state = stateName; stateTime = 0f; }
 		public void Update(float deltaTime) => stateTime += deltaTime * speed;

@@ -113,6 +113,8 @@ namespace UnityEngine.StandIn {
 		public static Action<GameObject> Dressing = g => { };
 		/// <summary> The host's part of the scene data: how many placeholders fill an array field of an object's component. </summary>
 		public static Func<Component, string, int> ArrayLength = (owner, field) => 3;
+		/// <summary> The host's part of the animation data: the event message each Animator trigger's clip sends. </summary>
+		public static readonly Dictionary<string, string> AnimationEvents = new Dictionary<string, string>();
 
 		public static void Log(string line) { Output(line); }
 

@@ -164,3 +164,16 @@ public class ShopTests : GameTest {
 		NoErrors();
 	}
 }
+
+public class TemplateRoomTests : GameTest {
+	[Fact]
+	public void TestRoomAndRoomTemplateLoad() {
+		StartGame();
+		foreach (string room in new[] { "Test Room", "Room Template" }) {
+			Program.Run("load " + room);
+			Assert.True(Program.WaitForRoom(room, 5f));
+			Program.Wait(5f);
+		}
+		NoErrors();
+	}
+}
