@@ -2,14 +2,6 @@ using UnityEngine;
 using Xunit;
 
 public class AdventureTests : GameTest {
-	/// <summary> Waits for input, drags the mask to the bottle and taps the bottle. </summary>
-	void StartNewGame() {
-		RunUntil(() => BurlyEngine.Manager.InputManager.InputActive, 15f, "input not enabled");
-		Program.Run("drag 960 900 1620 900");
-		Program.Wait(3f);
-		Program.Run("tap bottle");
-	}
-
 	[Fact]
 	public void NewGameLoadsFishingVillageAndASecondStartContinuesIt() {
 		StartGame();
@@ -52,10 +44,7 @@ public class FishingVillageTests : GameTest {
 	[Fact]
 	public void ItsDoorsLeadIntoBakeryAndBlacksmitheryAndBack() {
 		StartGame();
-		RunUntil(() => BurlyEngine.Manager.InputManager.InputActive, 15f, "input not enabled");
-		Program.Run("drag 960 900 1620 900");
-		Program.Wait(3f);
-		Program.Run("tap bottle");
+		StartNewGame();
 		Assert.True(Program.WaitForRoom("Fishing Village", 20f));
 		RunUntil(() => BurlyEngine.Manager.InputManager.InputActive, 90f, "map narrative did not end");
 
@@ -109,10 +98,7 @@ public class MapTests : GameTest {
 	[Fact]
 	public void TheFirstAdventureOpensWithTheMapNarrativeOnce() {
 		StartGame();
-		RunUntil(() => BurlyEngine.Manager.InputManager.InputActive, 15f, "input not enabled");
-		Program.Run("drag 960 900 1620 900");
-		Program.Wait(3f);
-		Program.Run("tap bottle");
+		StartNewGame();
 		Assert.True(Program.WaitForRoom("Fishing Village", 20f));
 		RunUntil(() => (bool)State.GetValue("FishingVillage", "didMapNarrative"), 90f, "map narrative did not end");
 		Assert.Equal(new[] { "MAPN_0001", "MAPN_0002", "MAPN_0003", "MAPN_0004", "MAPN_0005" },

@@ -28,6 +28,14 @@ public abstract class GameTest : IDisposable {
 		Assert.True(Program.WaitForRoom("Main Menu", 10f), "Main Menu not loaded");
 	}
 
+	/// <summary> Waits for input on the Main Menu, drags the mask to the bottle and taps the bottle. </summary>
+	protected void StartNewGame() {
+		RunUntil(() => BurlyEngine.Manager.InputManager.InputActive, 15f, "input not enabled");
+		Program.Run("drag 960 900 1620 900");
+		Program.Wait(3f);
+		Program.Run("tap bottle");
+	}
+
 	protected StateMan State => BurlyEngine.Manager.StateManager;
 
 	/// <summary> Runs until the condition holds, failing after maxSeconds. </summary>
