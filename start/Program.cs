@@ -94,6 +94,11 @@ public static class Program {
 				half.transform.localPosition = new Vector3(half == shape.MaskLeft ? -150f : 150f, 0f, 0f);
 				half.GetComponent<BoxCollider2D>().size = new Vector2(100f, 1536f);
 			}
+		// The storm's rain splashes over the room's own shield.
+		TheMermaids mermaidsRoom = g.transform.parent != null ? g.transform.parent.GetComponent<TheMermaids>() : null;
+		if (g.GetComponent<RainStorm>() != null && mermaidsRoom != null)
+			typeof(RainStorm).GetField("shield", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(g.GetComponent<RainStorm>(),
+				typeof(TheMermaids).GetField("shield", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mermaidsRoom));
 		if (g.GetComponent<BurlyCamera>() != null) {
 			if (g.GetComponent<Camera>() == null) g.AddComponent<Camera>();
 			g.tag = "MainCamera";
