@@ -39,20 +39,21 @@ namespace UnityEngine {
 		public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
 	}
 
-	/// <summary> A running coroutine; yielding it waits until it finishes. </summary>
+	/// <summary> A running coroutine; yielding it waits until it finishes, and forever if it is stopped. </summary>
 	public sealed class Coroutine : YieldInstruction {
 		internal enum Phase { Start, Update, EndOfFrame }
 
 		internal readonly MonoBehaviour owner;
 		internal readonly IEnumerator routine;
-		internal bool done;
+		internal bool done, stopped;
 		object waiting;
 		float resumeAt;
 		int steppedFrame;
 
 		internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; this.routine = routine; }
 
-		internal void Stop() { done = true; owner.coroutines.Remove(this); }
+		/// <summary> Ends the coroutine; unless it finished, what waits on it never resumes. </summary>
+		internal void Stop(bool finished = false) { stopped |= !done && !finished; done = true; owner.coroutines.Remove(this); }
 
 		bool Ready(Phase phase) {
 			if (phase == Phase.Start)
@@ -63,7 +64,7 @@ namespace UnityEngine {
 				return false;
 			switch (waiting) {
 				case WaitForSeconds _: return Time.time >= resumeAt;
-				case Coroutine c:      return c.done;
+				case Coroutine c:      return c.done && !c.stopped;
 				case AsyncOperation o: return o.isDone;
 				case WaitUntil u:      return u.predicate();
 				default:               return true;
@@ -77,7 +78,7 @@ namespace UnityEngine {
 			steppedFrame = Time.frameCount;
 			try {
 				if (!routine.MoveNext()) {
-					Stop();
+					Stop(true);
 					return;
 				}
 			} catch (Exception e) {
@@ -463,7 +464,9 @@ namespace UnityEngine.StandIn {
 				var g = new GameObject(name);
 				g.SetActive(false);
 				g.transform.SetParent(owner.transform, false);
-				g.transform.position = new Vector3(3f * ++count, 0f, 0f);
+				// What a scene's room holds stands apart, so a touch finds each; the parts of any other object stand at its place.
+				if (owner.transform.parent == null && !owner.gameObject.asset)
+					g.transform.position = new Vector3(3f * ++count, 0f, 0f);
 				Dress(g, type == typeof(GameObject) ? null : type);
 				g.SetActive(true);
 				return type == typeof(GameObject) ? (object)g : g.GetComponent(type);

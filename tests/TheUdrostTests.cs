@@ -27,10 +27,11 @@ public class TheUdrostTests : GameTest {
 	}
 
 	[Fact]
-	public void OpeningTheFallsRevealsTheRaftWhichLeadsToSjoormEncounter() {
+	public void OpeningTheFallsRevealsTheRaftWhichLeadsToSjoormEncounterWhenTakenLate() {
 		EnterTheUdrost();
 		Assert.Contains("DX UDIN_0005: [EN UDIN_0005]", log);
 		OpenTheFalls();
+		Program.Wait(115f);
 		WatchTheReveal("FGRV_0009");
 		Program.Run("tap raft");
 		Assert.True(Program.WaitForRoom("Sjoorm Encounter", 40f), "Sjoorm Encounter not loaded");
