@@ -27,6 +27,7 @@ public class BurlyMen : Prop {
 	private          static   BurlyMen burlyMen;
 	
 	private          Actor[]           brothersBeard;
+	private          Actor[]           standingOrder;
 	private          int[]             burlyOrder            = { 0, 1, 2 };
 	private          float             moveSpeed;
 	private          bool              keepFromStacking      = true;
@@ -173,7 +174,7 @@ public class BurlyMen : Prop {
 		return brothersBeard[burlyOrder[index]];
 	}
 	
-	/// <summary> The brothers by where they stand now, from the rightmost. </summary>
+	/// <summary> The brothers by where they stood when the last walk began, from the rightmost. </summary>
 	public Actor GetRightToLeft(int index) {
 		return LeftToRight()[2 - index];
 	}
@@ -190,10 +191,17 @@ public class BurlyMen : Prop {
 		get { return LeftToRight()[2]; }
 	}
 	
-	/// <summary> Ties on x keep the brothers' index order. </summary>
+	/// <summary>
+	/// The order is taken while all three stand, and kept while any walks, so brothers sent off one
+	/// by one are each picked once. Ties on x keep the brothers' index order.
+	/// </summary>
 	private Actor[] LeftToRight() {
+		if (standingOrder != null && AnyManMoving()) {
+			return standingOrder;
+		}
 		Actor[] men = (Actor[])brothersBeard.Clone();
 		Array.Sort(men, (a, b) => a.X != b.X ? a.X.CompareTo(b.X) : Array.IndexOf(brothersBeard, a).CompareTo(Array.IndexOf(brothersBeard, b)));
+		standingOrder = men;
 		return men;
 	}
 	

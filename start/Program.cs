@@ -23,11 +23,12 @@ public static class Program {
 		{ "numSeabirds", 5 },
 	};
 
-	/// <summary> Where scenes place objects, by name: the storm's row of mermaids and its shield. </summary>
+	/// <summary> Where scenes place objects, by name: the storm's row of mermaids and its shield, and the brothers in their group, the first walker on the right. </summary>
 	static readonly Dictionary<string, Vector2> ScenePositions = new Dictionary<string, Vector2> {
 		{ "mermaids_0", new Vector2(-364.5f, 0f) }, { "mermaids_1", new Vector2(0f, 0f) }, { "mermaids_2", new Vector2(365.5f, 0f) },
 		{ "mermaids_3", new Vector2(730.5f, 0f) }, { "mermaids_4", new Vector2(1095.5f, 0f) }, { "mermaids_5", new Vector2(1460.5f, 0f) },
 		{ "shield", Vector2.zero },
+		{ "hastyBeard", new Vector2(-60f, 0f) }, { "braveBeard", Vector2.zero }, { "steadyBeard", new Vector2(60f, 0f) },
 	};
 
 	/// <summary> Where each door leads, by the door's name in its room. </summary>

@@ -124,6 +124,7 @@ public class ShopTests : GameTest {
 		StartGame();
 		State.GameStarted();
 		Enter("Bakery");
+		Assert.True(BurlyMen.Manager.AtPositions(BurlyMask.Manager.BurlyWaypoints["Door"]), "not all three brothers came in");
 		Program.Run("tap baker");
 		RunUntil(() => (bool)State.GetValue("Bakery", "talkedToBaker"), 60f, "narrative did not end");
 		Assert.Contains("DX BAKE_0001: [EN BAKE_0001]", log);
