@@ -69,8 +69,8 @@ namespace UnityEngine {
 		public static int GetMask(params string[] layerNames) => layerNames.Aggregate(0, (m, n) => m | 1 << NameToLayer(n));
 	}
 
-	/// <summary> Base of the 2D colliders. </summary>
-	public class Collider2D : Behaviour {
+	/// <summary> Base of the 2D colliders; an object is given one of its kinds, a box here. </summary>
+	public abstract class Collider2D : Behaviour {
 		public bool isTrigger { get; set; }
 		public Vector2 offset { get; set; }
 		public virtual Bounds bounds => new Bounds(transform.position + (Vector3)offset, Vector3.zero);

@@ -198,8 +198,11 @@ namespace UnityEngine.StandIn {
 			Input.Queue(new Touch { fingerId = 0, position = screenPosition, phase = TouchPhase.Ended });
 		}
 
-		/// <summary> A finger put down at from, moved to to over the given number of frames, and lifted. </summary>
-		public static void Drag(Vector2 from, Vector2 to, int steps = 10) {
+		/// <summary>
+		/// A finger put down at from, moved to to over the given number of frames, held there for holdFrames, and lifted. A
+		/// resting finger still reports moves, each under a pixel, so the hold comes as moves that stay at the point.
+		/// </summary>
+		public static void Drag(Vector2 from, Vector2 to, int steps = 10, int holdFrames = 0) {
 			Input.Queue(new Touch { fingerId = 0, position = from, phase = TouchPhase.Began });
 			Vector2 last = from;
 			for (int i = 1; i <= steps; i++) {
@@ -207,6 +210,8 @@ namespace UnityEngine.StandIn {
 				Input.Queue(new Touch { fingerId = 0, position = p, deltaPosition = p - last, phase = TouchPhase.Moved });
 				last = p;
 			}
+			for (int i = 0; i < holdFrames; i++)
+				Input.Queue(new Touch { fingerId = 0, position = to, phase = TouchPhase.Moved });
 			Input.Queue(new Touch { fingerId = 0, position = to, phase = TouchPhase.Ended });
 		}
 
