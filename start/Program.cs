@@ -19,39 +19,67 @@ public static class Program {
 	};
 
 	/// <summary> Numbers that scenes set and that the stand-in would leave at zero, by field name. </summary>
-	static readonly Dictionary<string, int> SceneNumbers = new Dictionary<string, int> {
-		{ "numSeabirds", 5 },
+	static readonly Dictionary<string, float> SceneNumbers = new Dictionary<string, float> {
+		{ "numSeabirds", 5 }, { "seabirdScale", 1 },
 	};
 
-	/// <summary> Where scenes place objects, by name: the storm's row of mermaids and its shield, and the brothers in their group, the first walker on the right. </summary>
-	static readonly Dictionary<string, Vector2> ScenePositions = new Dictionary<string, Vector2> {
+	/// <summary>
+	/// Where scenes place objects, by name, or by room and name: the storm's row of mermaids and its shield, the brothers in
+	/// their group (the first walker on the right), the Main Menu's bottle at its stop, the Draug at the brothers' height and
+	/// in front of them, and The Draug's race zones, rear to front.
+	/// </summary>
+	static readonly Dictionary<string, Vector3> ScenePositions = new Dictionary<string, Vector3> {
 		{ "mermaids_0", new Vector2(-364.5f, 0f) }, { "mermaids_1", new Vector2(0f, 0f) }, { "mermaids_2", new Vector2(365.5f, 0f) },
 		{ "mermaids_3", new Vector2(730.5f, 0f) }, { "mermaids_4", new Vector2(1095.5f, 0f) }, { "mermaids_5", new Vector2(1460.5f, 0f) },
 		{ "shield", Vector2.zero },
 		{ "hastyBeard", new Vector2(-60f, 0f) }, { "braveBeard", Vector2.zero }, { "steadyBeard", new Vector2(60f, 0f) },
+		{ "room_MainMenu/bottle", new Vector2(1536f, 0f) }, { "draug", new Vector3(0f, -259f, -1f) },
+		{ "raceZones_0", new Vector2(0f, -259f) }, { "raceZones_1", new Vector2(230f, -259f) }, { "raceZones_2", new Vector2(460f, -259f) },
+	};
+
+	/// <summary> The colliders that scenes fit to their art, by name or by room and name. </summary>
+	static readonly Dictionary<string, Vector2> SceneSizes = new Dictionary<string, Vector2> {
+		{ "room_MainMenu/bottle", new Vector2(200f, 400f) }, { "draug", new Vector2(500f, 450f) },
+		{ "raceZones_0", new Vector2(230f, 1536f) }, { "raceZones_1", new Vector2(230f, 1536f) }, { "raceZones_2", new Vector2(230f, 1536f) },
 	};
 
 	/// <summary> Where each door leads, by the door's name in its room. </summary>
 	static readonly Dictionary<string, string> DoorDestinations = new Dictionary<string, string> {
-		{ "bakeryDoor", "Bakery" }, { "blacksmitheryDoor", "Blacksmithery" }, { "door", "Fishing Village" },
+		{ "bakeryDoor", "Bakery" }, { "blacksmitheryDoor", "Blacksmithery" }, { "chickenShedDoor", "Chicken Shed" },
+		{ "coffeeShopDoor", "Coffee Shop" }, { "door", "Fishing Village" },
 	};
 
-	/// <summary> Objects a scene gives no touch listener (the brothers get theirs from The Draug's race; the storm's screen-wide quads let touches through). </summary>
-	static readonly HashSet<string> NoTouchListener = new HashSet<string> {
-		"steadyBeard", "braveBeard", "hastyBeard", "stormQuad", "stormMask",
+	/// <summary> Objects whose touches their room hears, by name in the room; cod, seabirds, fire and loaves hear their own. The mask and The Draug's racers add theirs. </summary>
+	static readonly HashSet<string> TouchListeners = new HashSet<string> {
+		"cod_0", "cod_1", "room_MainMenu/bottle", "boat", "bakeryDoor", "blacksmitheryDoor", "chickenShedDoor", "coffeeShopDoor", "codRack", "musician",
+		"baker", "door", "tongs", "hammer", "blacksmith", "preorderButton", "restartButton", "newsletterButton", "draug", "raft",
 	};
 
 	/// <summary> The world size of a room, which its collider spans. </summary>
 	static readonly Vector2 RoomSize = new Vector2(6144f, 1536f);
+
+	/// <summary> The start's options for what the BurlyEngine prefab sets, and its fields they set. </summary>
+	static readonly Dictionary<string, string> EngineOptions = new Dictionary<string, string> {
+		{ "--language", "languageCode" }, { "--test-build", "testBuild" }, { "--festival-build", "festivalBuild" }, { "--festival-submission", "festivalSubmission" },
+	};
+
+	static readonly Dictionary<string, object> engineSettings = new Dictionary<string, object>();
 
 	static string savePath;
 	static DateTime lastSave;
 
 	/// <summary>
 	/// Starts the engine afresh, adds what the scenes would hold to each object the stand-in
-	/// makes, and loads the first scene (the splash screen).
+	/// makes, and loads the first scene (the splash screen). The options set the BurlyEngine
+	/// prefab: --language CODE, --test-build, --festival-build, --festival-submission.
 	/// </summary>
-	public static void Setup(Action<string> output) {
+	public static void Setup(Action<string> output, params string[] options) {
+		engineSettings.Clear();
+		for (int i = 0; i < options.Length; i++) {
+			if (!EngineOptions.TryGetValue(options[i], out string field))
+				throw new ArgumentException("unknown option: " + options[i]);
+			engineSettings[field] = options[i] == "--language" ? options[++i] : (object)true;
+		}
 		// The player loads the game's scripts before the first scene.
 		AppDomain.CurrentDomain.Load(typeof(SplashScreen).Assembly.GetName());
 		Player.Reset();
@@ -64,10 +92,15 @@ public static class Program {
 		SceneManager.LoadScene(0);
 	}
 
-	/// <summary> The scene data: touch listeners, vector art, animation and sound on every object, cameras where the game needs them. </summary>
+	/// <summary> The scene data: touch listeners and colliders where rooms are touched, vector art, animation and sound on every object, cameras where the game needs them. </summary>
 	static void Dress(GameObject g) {
-		// A mask half is touched through the mask's own listener, so it holds none itself.
-		if (g.GetComponent<TouchListener>() == null && g.GetComponent<MaskHalf>() == null && !NoTouchListener.Contains(g.name)) g.AddComponent<TouchListener>();
+		string inRoom = g.transform.parent?.name + "/" + g.name;
+		bool hearsOwnTouches = g.GetComponent<Cod>() != null || g.GetComponent<Seabird>() != null || g.GetComponent<Fire>() != null || g.GetComponent<Loaf>() != null;
+		if (g.GetComponent<TouchListener>() == null && (TouchListeners.Contains(g.name) || TouchListeners.Contains(inRoom) || hearsOwnTouches)) g.AddComponent<TouchListener>();
+		// Outside the rooms and the mask, only the brothers and what hears touches hold a collider a touch can meet: the engine's
+		// managers, cameras and dialogue hold none.
+		if (g.transform.root.GetComponent<Room>() == null && g.transform.root.GetComponent<BurlyMask>() == null && g.GetComponent<Actor>() == null && g.GetComponent<TouchListener>() == null)
+			g.GetComponent<Collider2D>().enabled = false;
 		if (g.GetComponent<Animation>() == null) g.AddComponent<Animation>();
 		if (g.GetComponent<SVGImporter.SVGRenderer>() == null) g.AddComponent<SVGImporter.SVGRenderer>();
 		if (g.GetComponent<AudioSource>() == null && !PartOfEngine(g.transform))
@@ -77,14 +110,25 @@ public static class Program {
 		if (g.GetComponent<Actor>() != null && g.GetComponent<Animator>() == null) g.AddComponent<Animator>();
 		foreach (MonoBehaviour behaviour in g.GetComponents<MonoBehaviour>())
 			foreach (FieldInfo field in behaviour.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance))
-				if (field.FieldType == typeof(int) && SceneNumbers.TryGetValue(field.Name, out int number))
-					field.SetValue(behaviour, number);
+				if ((field.FieldType == typeof(int) || field.FieldType == typeof(float)) && SceneNumbers.TryGetValue(field.Name, out float number))
+					field.SetValue(behaviour, Convert.ChangeType(number, field.FieldType));
+				// Curves set in a scene run from 0 to 1, easing in and out.
+				else if (field.FieldType == typeof(AnimationCurve) && ((AnimationCurve)field.GetValue(behaviour))?.length == 0)
+					field.SetValue(behaviour, new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f)));
+		if (g.GetComponent<BurlyEngine>() != null)
+			foreach (var setting in engineSettings)
+				typeof(BurlyEngine).GetField(setting.Key, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(g.GetComponent<BurlyEngine>(), setting.Value);
 		if (g.GetComponent<Door>() != null && DoorDestinations.TryGetValue(g.name, out string destination))
 			typeof(Door).GetField("destination", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(g.GetComponent<Door>(), destination);
 		if (g.GetComponent<Room>() != null)
 			g.GetComponent<BoxCollider2D>().size = RoomSize;
-		if (ScenePositions.TryGetValue(g.name, out Vector2 position))
+		if (ScenePositions.TryGetValue(inRoom, out Vector3 position) || ScenePositions.TryGetValue(g.name, out position))
 			g.transform.position = position;
+		if (SceneSizes.TryGetValue(inRoom, out Vector2 size) || SceneSizes.TryGetValue(g.name, out size))
+			g.GetComponent<BoxCollider2D>().size = size;
+		// The map's icons start hidden; the map shows those of the scenes visited.
+		if (g.name.EndsWith("Icon") && g.transform.parent?.GetComponent<Map>() != null)
+			g.GetComponent<SVGImporter.SVGRenderer>().enabled = g.GetComponent<SpriteRenderer>().enabled = false;
 		MaskShape shape = g.GetComponent<MaskShape>();
 		if (shape != null && shape.MaskLeft != null)
 			typeof(MaskHalf).GetField("isLeftHalf", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(shape.MaskLeft, true);
@@ -95,6 +139,18 @@ public static class Program {
 				half.transform.localPosition = new Vector3(half == shape.MaskLeft ? -150f : 150f, 0f, 0f);
 				half.GetComponent<BoxCollider2D>().size = new Vector2(100f, 1536f);
 			}
+		// Between the halves stands the gap filler, a blank sprite one unit wide that stretches over the gap.
+		if (shape != null && shape.MaskLeft != null && shape.MaskRight != null) {
+			GameObject filler = new GameObject("gapFiller", typeof(SpriteRenderer));
+			filler.transform.SetParent(g.transform, false);
+			filler.GetComponent<SpriteRenderer>().sprite = new Sprite { rect = new Rect(0f, 0f, 100f, 100f) };
+			ExpandToFillGap gap = filler.AddComponent<ExpandToFillGap>();
+			foreach (string side in new[] { "leftHalf", "rightHalf" }) {
+				FieldInfo field = typeof(ExpandToFillGap).GetField(side, BindingFlags.NonPublic | BindingFlags.Instance);
+				UnityEngine.Object.DestroyImmediate(((Component)field.GetValue(gap)).gameObject);
+				field.SetValue(gap, side == "leftHalf" ? shape.MaskLeft : shape.MaskRight);
+			}
+		}
 		// The storm's rain splashes over the room's own shield.
 		TheMermaids mermaidsRoom = g.transform.parent != null ? g.transform.parent.GetComponent<TheMermaids>() : null;
 		if (g.GetComponent<RainStorm>() != null && mermaidsRoom != null)
@@ -152,8 +208,9 @@ public static class Program {
 	}
 
 	/// <summary>
-	/// One command: "tap x y" or "tap name"; "drag from to" with points as in tap; "wait
-	/// seconds"; "load name" loads a scene; "room name" waits for the room to load.
+	/// One command: "tap x y" or "tap name"; "drag from to [seconds]" with points as in tap, held
+	/// at the end for the seconds; "key name" presses a key; "wait seconds"; "load name" leaves
+	/// the room for the named scene; "room name" waits for the room to load.
 	/// </summary>
 	public static void Run(string command) {
 		string[] words = command.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
@@ -167,14 +224,20 @@ public static class Program {
 				break;
 			case "drag":
 				Vector2 from = Point(words, 1, out int next);
-				Player.Drag(from, Point(words, next, out _), 15);
-				Wait(0.7f);
+				Vector2 to = Point(words, next, out next);
+				float hold = next < words.Length ? float.Parse(words[next]) : 0f;
+				Player.Drag(from, to, 15, (int)(hold / FrameTime));
+				Wait(0.7f + hold);
+				break;
+			case "key":
+				Player.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true));
+				Wait(0.2f);
 				break;
 			case "wait":
 				Wait(float.Parse(words[1]));
 				break;
 			case "load":
-				SceneManager.LoadScene(string.Join(" ", words.Skip(1)));
+				BurlyEngine.Manager.StateManager.LoadAndActivateRoom(string.Join(" ", words.Skip(1)));
 				Wait(0.1f);
 				break;
 			case "room":
@@ -186,10 +249,13 @@ public static class Program {
 		}
 	}
 
-	/// <summary> Arguments: an input file of commands, or the commands themselves separated by ";". </summary>
+	/// <summary> Arguments: the options, then an input file of commands or the commands themselves separated by ";". </summary>
 	public static int Main(string[] args) {
-		Setup(Console.WriteLine);
-		string input = string.Join(" ", args);
+		int options = 0;
+		while (options < args.Length && EngineOptions.ContainsKey(args[options]))
+			options += args[options] == "--language" ? 2 : 1;
+		Setup(Console.WriteLine, args.Take(options).ToArray());
+		string input = string.Join(" ", args.Skip(options));
 		string[] commands = File.Exists(input) ? File.ReadAllLines(input) : input.Split(';');
 		Wait(1f);
 		foreach (string command in commands)

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -31,8 +32,7 @@ public class AdventureTests : GameTest {
 
 	[Fact]
 	public void FishingVillageSaysItsFirstLinesInTheChosenLanguage() {
-		StartGame();
-		BurlyEngine.Manager.LanguageCode = "FR";
+		StartGame("--language", "FR");
 		StartNewGame();
 		Assert.True(Program.WaitForRoom("Fishing Village", 20f));
 		RunUntil(() => log.Contains("DX MAPN_0001: [FR MAPN_0001]"), 10f, "first line not shown");
@@ -95,11 +95,19 @@ public class DemoCreditsTests : GameTest {
 }
 
 public class MapTests : GameTest {
+	/// <summary> The icons on the map that the narrative unrolls. </summary>
+	string[] IconsOnTheUnrolledMap() {
+		RunUntil(() => log.Contains("DX MAPN_0002: [EN MAPN_0002]"), 60f, "the map was not unrolled");
+		return GameObject.Find("map(Clone)").GetComponentsInChildren<SVGImporter.SVGRenderer>()
+			.Where(icon => icon.enabled && icon.name.EndsWith("Icon")).Select(icon => icon.name).ToArray();
+	}
+
 	[Fact]
-	public void TheFirstAdventureOpensWithTheMapNarrativeOnce() {
+	public void TheFirstAdventureOpensWithTheMapNarrativeOnceOnAMapWithNoIcon() {
 		StartGame();
 		StartNewGame();
 		Assert.True(Program.WaitForRoom("Fishing Village", 20f));
+		Assert.Empty(IconsOnTheUnrolledMap());
 		RunUntil(() => (bool)State.GetValue("FishingVillage", "didMapNarrative"), 90f, "map narrative did not end");
 		Assert.Equal(new[] { "MAPN_0001", "MAPN_0002", "MAPN_0003", "MAPN_0004", "MAPN_0005" },
 		             log.FindAll(line => line.StartsWith("DX MAPN")).ConvertAll(line => line.Substring(3, 9)));
@@ -109,6 +117,16 @@ public class MapTests : GameTest {
 		Assert.True(Program.WaitForRoom("Fishing Village", 20f));
 		Program.Wait(20f);
 		Assert.DoesNotContain(log, line => line.StartsWith("DX MAPN"));
+	}
+
+	[Fact]
+	public void TheMapShowsTheIconOfTheDraugWhoseRaceWasWon() {
+		StartGame();
+		State.VisitedScenes["TheDraug"] = true;
+		State.VisitedPaths["wonDraugRace"] = true;
+		StartNewGame();
+		Assert.Equal(new[] { "draugIcon" }, IconsOnTheUnrolledMap());
+		NoErrors();
 	}
 }
 

@@ -1,6 +1,4 @@
-using System.Reflection;
 using UnityEngine;
-using UnityEngine.StandIn;
 using Xunit;
 
 public class EngineTests : GameTest {
@@ -21,27 +19,16 @@ public class EngineTests : GameTest {
 		StartGame();
 		Assert.Null(BurlyEngine.Manager.GetComponent<BurlyCapture>());
 
-		Program.Setup(log.Add);
-		System.Action<GameObject> dress = Player.Dressing;
-		Player.Dressing = g => {
-			dress(g);
-			BurlyEngine engine = g.GetComponent<BurlyEngine>();
-			if (engine != null)
-				typeof(BurlyEngine).GetField("testBuild", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(engine, true);
-		};
-		Assert.True(Program.WaitForRoom("Main Menu", 10f));
+		StartGame("--test-build");
 		Assert.NotNull(BurlyEngine.Manager.GetComponent<BurlyCapture>());
 
-		Player.PressKey(KeyCode.C);
-		Program.Wait(0.1f);
+		Program.Run("key C");
 		Assert.Contains("CaptureScreenshot /BMaS_Screenshot_1.png", log);
 
-		Player.PressKey(KeyCode.V);
-		Program.Wait(0.1f);
+		Program.Run("key V");
 		Assert.Equal(30, Time.captureFramerate);
 		Assert.Contains(log, line => line.StartsWith("CaptureScreenshot /BMaS_Video_1_"));
-		Player.PressKey(KeyCode.V);
-		Program.Wait(0.1f);
+		Program.Run("key V");
 		Assert.Equal(0, Time.captureFramerate);
 	}
 }

@@ -21,19 +21,19 @@ public abstract class GameTest : IDisposable {
 		PauseMenu.RestoringSavedGame = false;
 	}
 
-	/// <summary> Starts the game from the splash screen and runs to the Main Menu. </summary>
-	protected void StartGame() {
+	/// <summary> Starts the game from the splash screen, with the start's options, and runs to the Main Menu. </summary>
+	protected void StartGame(params string[] options) {
 		log.Clear();
-		Program.Setup(log.Add);
+		Program.Setup(log.Add, options);
 		Assert.True(Program.WaitForRoom("Main Menu", 10f), "Main Menu not loaded");
 	}
 
-	/// <summary> Waits for input on the Main Menu, drags the mask to the bottle and taps the bottle. </summary>
+	/// <summary> Waits for input on the Main Menu, drags the mask from the screen's middle to the bottle's stop and taps the bottle there. </summary>
 	protected void StartNewGame() {
 		RunUntil(() => BurlyEngine.Manager.InputManager.InputActive, 15f, "input not enabled");
-		Program.Run("drag 960 900 1620 900");
+		Program.Run("drag 960 540 1620 540");
 		Program.Wait(3f);
-		Program.Run("tap bottle");
+		Program.Run("tap 960 540");
 	}
 
 	protected StateMan State => BurlyEngine.Manager.StateManager;

@@ -1,7 +1,6 @@
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.StandIn;
 using Xunit;
 
 public class MaskAndCameraTests : GameTest {
@@ -61,14 +60,12 @@ public class PauseMenuTests : GameTest {
 	public void EscapeStopsTimeAndInputAndEscapeAgainResumes() {
 		StartGame();
 		RunUntil(() => BurlyEngine.Manager.InputManager.InputActive, 15f, "input not enabled");
-		Player.PressKey(KeyCode.Escape);
-		Program.Wait(0.1f);
+		Program.Run("key Escape");
 		Assert.True(PauseMenu.Active);
 		Assert.Equal(0f, Time.timeScale);
 		Assert.False(BurlyEngine.Manager.InputManager.InputActive);
 
-		Player.PressKey(KeyCode.Escape);
-		Program.Wait(0.1f);
+		Program.Run("key Escape");
 		Assert.False(PauseMenu.Active);
 		Assert.Equal(1f, Time.timeScale);
 		Assert.True(BurlyEngine.Manager.InputManager.InputActive);

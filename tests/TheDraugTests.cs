@@ -1,16 +1,17 @@
-using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.StandIn;
 using Xunit;
 
 public class TheDraugTests : GameTest {
 	bool RoomFlag(string key) => (bool)State.GetRoomState("TheDraug")[key];
 	bool InputActive => BurlyEngine.Manager.InputManager.InputActive;
 
-	/// <summary> Drags the window to the right edge of the screen and holds it there while the camera pans. </summary>
-	void HoldWindowAtRightEdge(int frames) {
-		Player.Drag(new Vector2(100, 900), new Vector2(1900, 900), frames);
-		Program.Wait((frames + 2) / 30f);
+	/// <summary> Loads the room in the middle of a race left unfinished and waits for the player's turn. </summary>
+	void ResumeTheRace() {
+		StartGame();
+		State.GetRoomState("TheDraug")["inRace"] = true;
+		SceneManager.LoadScene("The Draug");
+		Assert.True(Program.WaitForRoom("The Draug", 5f));
+		RunUntil(() => InputActive, 5f, "the race did not resume");
 	}
 
 	[Fact]
@@ -19,12 +20,13 @@ public class TheDraugTests : GameTest {
 		SceneManager.LoadScene("The Draug");
 		Assert.True(Program.WaitForRoom("The Draug", 5f));
 		RunUntil(() => InputActive && RoomFlag("hasLanded"), 10f, "skyfall did not end");
-		HoldWindowAtRightEdge(90);
+		Program.Run("drag 100 900 1900 900 3");
 		RunUntil(() => InputActive && RoomFlag("timeHasPassed"), 60f, "time did not pass");
-		HoldWindowAtRightEdge(900);
+		Program.Run("drag 100 900 1900 900 30");
 		RunUntil(() => log.Contains("DX DRAG_0001: [EN DRAG_0001]"), 10f, "the draug was not revealed");
 		RunUntil(() => InputActive && RoomFlag("inRace"), 120f, "the race did not start");
-		Program.Run("tap steadyBeard");
+		// Held back, the Draug drifts behind all three brothers.
+		Program.Run("drag draug draug 8");
 		Assert.True(Program.WaitForRoom("The Maelstrom", 120f), string.Join("\n", log));
 		Assert.True((bool)State.VisitedPaths["wonDraugRace"]);
 		NoErrors();
@@ -32,15 +34,23 @@ public class TheDraugTests : GameTest {
 
 	[Fact]
 	public void ARaceLeftUnfinishedResumesAndARepeatWinSaysItsShortLine() {
-		StartGame();
-		State.GetRoomState("TheDraug")["inRace"] = true;
+		ResumeTheRace();
 		State.VisitedPaths["wonDraugRace"] = true;
-		SceneManager.LoadScene("The Draug");
-		Assert.True(Program.WaitForRoom("The Draug", 5f));
-		RunUntil(() => InputActive, 5f, "the race did not resume");
-		Program.Run("tap hastyBeard");
+		Program.Run("drag draug draug 8");
 		RunUntil(() => log.Contains("DX DWRP_0001: [EN DWRP_0001]"), 60f, "no repeat winners' line");
 		Assert.True(Program.WaitForRoom("The Maelstrom", 60f));
+		NoErrors();
+	}
+
+	[Fact]
+	public void HoldingBackTheBrotherInTheLeadLosesTheRaceToTheWispsCave() {
+		ResumeTheRace();
+		// Hasty leads from the right of the screen, clear of the Draug.
+		Program.Run("drag 1800 500 1800 500 8");
+		Assert.True(Program.WaitForRoom("Wisps Cave", 60f), string.Join("\n", log));
+		Assert.Contains("DX DRLO_0001: [EN DRLO_0001]", log);
+		Assert.True((bool)State.VisitedPaths["lostDraugRace"]);
+		Assert.False((bool)State.VisitedPaths["wonDraugRace"]);
 		NoErrors();
 	}
 }
