@@ -5,10 +5,11 @@ public class TheDraugTests : GameTest {
 	bool RoomFlag(string key) => (bool)State.GetRoomState("TheDraug")[key];
 	bool InputActive => BurlyEngine.Manager.InputManager.InputActive;
 
-	/// <summary> Loads the room in the middle of a race left unfinished and waits for the player's turn. </summary>
-	void ResumeTheRace() {
+	/// <summary> Loads the room in the middle of a race left unfinished, after an earlier win if wonBefore, and waits for the player's turn. </summary>
+	void ResumeTheRace(bool wonBefore = false) {
 		StartGame();
 		State.GetRoomState("TheDraug")["inRace"] = true;
+		State.VisitedPaths["wonDraugRace"] = wonBefore;
 		SceneManager.LoadScene("The Draug");
 		Assert.True(Program.WaitForRoom("The Draug", 5f));
 		RunUntil(() => InputActive, 5f, "the race did not resume");
@@ -34,8 +35,7 @@ public class TheDraugTests : GameTest {
 
 	[Fact]
 	public void ARaceLeftUnfinishedResumesAndARepeatWinSaysItsShortLine() {
-		ResumeTheRace();
-		State.VisitedPaths["wonDraugRace"] = true;
+		ResumeTheRace(wonBefore: true);
 		Program.Run("drag draug draug 8");
 		RunUntil(() => log.Contains("DX DWRP_0001: [EN DWRP_0001]"), 60f, "no repeat winners' line");
 		Assert.True(Program.WaitForRoom("The Maelstrom", 60f));
