@@ -339,7 +339,8 @@ public class BurlyMask : Prop {
 	#region Touch
 	/// <summary>
 	/// A touch on a half drags that half; anywhere else it drags the window. The room's
-	/// additionalTouchEvent hears every phase after the mask has.
+	/// additionalTouchEvent hears every phase after the mask has, while input is on: the Canceled
+	/// that ends a touch because input was switched off only resets the mask.
 	/// </summary>
 	private void OnTouch(TouchInfo touch) {
 		FindCameras();
@@ -380,7 +381,7 @@ public class BurlyMask : Prop {
 			break;
 		}
 		
-		if (additionalTouchEvent != null) {
+		if (additionalTouchEvent != null && BurlyEngine.Manager.InputManager.InputActive) {
 			additionalTouchEvent();
 		}
 		if (touch.Phase == TouchPhase.Ended || touch.Phase == TouchPhase.Canceled) {

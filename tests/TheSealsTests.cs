@@ -37,7 +37,7 @@ public class TheSealsTests : GameTest {
 		Assert.True(Program.WaitForRoom("Sjoorm Encounter", 60f), string.Join("\n", log));
 		Assert.True((bool)State.GetValue("SjoormEncounter", "belowSeals"));
 		Assert.True((bool)State.VisitedPaths["sealsSpellBreak"]);
-		Assert.Contains("DX BRNA_0001: [EN BRNA_0001]", log);
+		Assert.Single(log, line => line == "DX BRNA_0001: [EN BRNA_0001]");
 		NoErrors();
 	}
 }
