@@ -43,6 +43,9 @@ public static class Program {
 		{ "raceZones_0", new Vector2(230f, 1536f) }, { "raceZones_1", new Vector2(230f, 1536f) }, { "raceZones_2", new Vector2(230f, 1536f) },
 	};
 
+	/// <summary> Objects that scenes flip to face right (a negative x scale, as a flipped sprite has), by room and name. </summary>
+	static readonly HashSet<string> SceneFlipped = new HashSet<string> { "room_MainMenu/cod_1" };
+
 	/// <summary> Where each door leads, by the door's name in its room. </summary>
 	static readonly Dictionary<string, string> DoorDestinations = new Dictionary<string, string> {
 		{ "bakeryDoor", "Bakery" }, { "blacksmitheryDoor", "Blacksmithery" }, { "chickenShedDoor", "Chicken Shed" },
@@ -124,6 +127,8 @@ public static class Program {
 			g.GetComponent<BoxCollider2D>().size = RoomSize;
 		if (ScenePositions.TryGetValue(inRoom, out Vector3 position) || ScenePositions.TryGetValue(g.name, out position))
 			g.transform.position = position;
+		if (SceneFlipped.Contains(inRoom))
+			g.transform.localScale = new Vector3(-1f, 1f, 1f);
 		if (SceneSizes.TryGetValue(inRoom, out Vector2 size) || SceneSizes.TryGetValue(g.name, out size))
 			g.GetComponent<BoxCollider2D>().size = size;
 		// The map's icons start hidden; the map shows those of the scenes visited.

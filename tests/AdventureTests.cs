@@ -31,6 +31,18 @@ public class AdventureTests : GameTest {
 	}
 
 	[Fact]
+	public void TappedCodSwimToTheirWaypointsOnEitherSide() {
+		StartGame();
+		RunUntil(() => BurlyEngine.Manager.InputManager.InputActive, 15f, "input not enabled");
+		Program.Run("tap cod_0");
+		Program.Run("tap cod_1");
+		Program.Wait(14f);
+		Assert.InRange(GameObject.Find("cod_0").transform.position.x, -2750f, -2500f);
+		Assert.InRange(GameObject.Find("cod_1").transform.position.x, 2500f, 2750f);
+		NoErrors();
+	}
+
+	[Fact]
 	public void FishingVillageSaysItsFirstLinesInTheChosenLanguage() {
 		StartGame("--language", "FR");
 		StartNewGame();
