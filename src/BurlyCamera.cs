@@ -161,10 +161,10 @@ public class BurlyCamera : Prop {
 		
 		// Check desktop aspect against target
 		if (desktopAspect > targetAspect) {
-			if (isLetterboxed) {
+			if (!isPillarboxed) {
 				// The zoom factor is measured against the previous mode's normal size before that
-				// size is replaced.
-				currentZoomFactor   = camera.orthographicSize / normalZoomSize;
+				// size is replaced; on the first pass, in neither mode, it starts at 1.
+				currentZoomFactor   = isLetterboxed ? camera.orthographicSize / normalZoomSize : 1.0f;
 				pillarboxCamera.gameObject.SetActive(true);
 				isLetterboxed   = false;
 			} else {

@@ -164,6 +164,8 @@ public static class Program {
 		if (g.GetComponent<BurlyCamera>() != null) {
 			if (g.GetComponent<Camera>() == null) g.AddComponent<Camera>();
 			g.tag = "MainCamera";
+			// The pillarbox camera starts off; the camera turns it on for a screen wider than its view.
+			((Camera)typeof(BurlyCamera).GetField("pillarboxCamera", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(g.GetComponent<BurlyCamera>())).gameObject.SetActive(false);
 		}
 	}
 

@@ -12,6 +12,16 @@ public class EngineTests : GameTest {
 		Assert.NotNull(DXMan.Manager);
 		Assert.NotNull(BurlyCamera.Manager);
 		NoErrors();
+
+		// A screen wider than the view is pillarboxed from the start.
+		Screen.SetResolution(2560, 1080, false);
+		try {
+			StartGame();
+			Assert.Equal(0.75f, BurlyCamera.Manager.MainCamera.rect.width, 3);
+			Assert.True(BurlyCamera.Manager.transform.Find("pillarboxCamera").gameObject.activeSelf);
+		} finally {
+			Screen.SetResolution(1920, 1080, false);
+		}
 	}
 
 	[Fact]
