@@ -489,7 +489,7 @@ public class FishingVillage : Room
 			{
 				// If another door is open or in the process of opening,
 				// we need to close that door before opening this one.
-				StartCoroutine(StopApproachingDoor());
+				StartCoroutine(StopApproachingDoor(targetDoor));
 			}
 
 			if (!approachingDoor)
@@ -498,7 +498,7 @@ public class FishingVillage : Room
 				targetDoor = newTargetDoor;
 				// EnterRorbu loads the door's destination and StopApproachingDoor unloads it and
 				// closes the door, so the two undo each other.
-				StartCoroutine(burlyMask.MoveToPoint(targetDoor.X, targetDoor.X, EnterRorbu(), StopApproachingDoor()));
+				StartCoroutine(burlyMask.MoveToPoint(targetDoor.X, targetDoor.X, EnterRorbu(), StopApproachingDoor(targetDoor)));
 
 				if (targetDoor != chickenShedDoor)
 				{
@@ -610,21 +610,21 @@ public class FishingVillage : Room
 		}
 	}
 
-	private IEnumerator StopApproachingDoor()
+	private IEnumerator StopApproachingDoor(Door door)
     {
 		approachingDoor = false;
 		// Drops the room that EnterRorbu started loading for this door.
-		SceneManager.UnloadScene(targetDoor.Destination);
+		SceneManager.UnloadScene(door.Destination);
 
         // Closing is deferred until the opening animation finishes.
-        while (targetDoor.IsAnimating)
+        while (door.IsAnimating)
         {
             yield return null;
         }
 
-		if (targetDoor != chickenShedDoor)
+		if (door != chickenShedDoor)
 		{
-			StartCoroutine(targetDoor.Close());
+			StartCoroutine(door.Close());
 		}
 		else
 		{

@@ -70,6 +70,11 @@ public class FishingVillageTests : GameTest {
 			Assert.Equal(room, State.PreviousRoom);
 			Program.Wait(5f);
 		}
+
+		// A second door tapped while the first still opens is the one entered.
+		Program.Run("tap bakeryDoor");
+		Program.Run("tap blacksmitheryDoor");
+		Assert.True(Program.WaitForRoom("Blacksmithery", 30f), "the second door was not entered");
 		NoErrors();
 	}
 }
