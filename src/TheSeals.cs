@@ -1291,6 +1291,9 @@ public class TheSeals : Room
         StartCoroutine(maskUnderwater.Camera.MoveTo(Vector2.zero, camera.MoveTime, false));
         yield return StartCoroutine(maskUnderwater.Spell.MoveTo(Vector2.zero, camera.MoveTime, false));
 
+        // Stored in roomState so that OnEnter rebuilds this end state instead of replaying the
+        // intro.
+        roomState["introComplete"] = true;
         SpellControlSetup();
     }
 

@@ -627,6 +627,9 @@ public class TheUdrost : Room
 		depthGradient.Hide();
 		fossegrim.Enable();
 		udrostCave.Enable();
+		// Stored in roomState so that OnEnter rebuilds this end state instead of replaying the
+		// intro.
+		roomState["introComplete"] = true;
 		// Hands off to the same player-controlled state that OnEnter uses for later entries.
 		StartCoroutine(WaterfallControl());
 	}

@@ -27,6 +27,11 @@ public class TheSealsTests : GameTest {
 		Assert.True((bool)State.GetValue("SjoormEncounter", "aboveRock"));
 		Assert.False((bool)State.VisitedPaths["sealsSpellBreak"]);
 		Assert.DoesNotContain(log, line => line.StartsWith("DX BRNA"));
+
+		// Coming back skips the intro.
+		UnityEngine.SceneManagement.SceneManager.LoadScene("The Seals");
+		Assert.True(Program.WaitForRoom("The Seals", 5f));
+		RunUntil(() => BurlyEngine.Manager.InputManager.InputActive, 3f, "the swim controls were not armed at once");
 		NoErrors();
 	}
 

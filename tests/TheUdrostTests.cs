@@ -37,6 +37,13 @@ public class TheUdrostTests : GameTest {
 		Assert.True(Program.WaitForRoom("Sjoorm Encounter", 40f), "Sjoorm Encounter not loaded");
 		Assert.True((bool)State.VisitedPaths["udrostRaft"]);
 		Assert.True((bool)State.GetValue("SjoormEncounter", "aboveRaft"));
+
+		// Coming back skips the arrival.
+		log.Clear();
+		SceneManager.LoadScene("The Udrost");
+		Assert.True(Program.WaitForRoom("The Udrost", 5f));
+		RunUntil(() => BurlyEngine.Manager.InputManager.InputActive, 3f, "the falls were not handed over at once");
+		Assert.DoesNotContain(log, line => line.StartsWith("DX UDIN"));
 		NoErrors();
 	}
 
