@@ -46,7 +46,7 @@ public class Cod : Prop {
         get { return isBobbing; }
     }
     public bool IsSwimming {
-        get { return IsSwimming; }
+        get { return isMoving && !isBobbing; }
     }
     public float StrokeDistance {
         get { return strokeDistance; }
@@ -308,8 +308,7 @@ public class Cod : Prop {
         // short break in case SwimTo() is called
         yield return new WaitForSeconds(Random.Range(1f, 5f));
 
-        ieSwimRandomly = SwimRandomly();
-        StartCoroutine(ieSwimRandomly);
+        Swim();
     }
 
     /// <summary> Swim randomly while played wind-up anim only first time </summary>
@@ -330,7 +329,12 @@ public class Cod : Prop {
         yield return StartCoroutine(WaitForAnimationToFinish());
 
         if (!isScurrying) {
+            // A random swim bobs through its break: Bob's CancelMove stops neither it nor this
+            // burst, and its next burst stops the bob.
+            IEnumerator swimRandomly = ieSwimRandomly;
+            ieSwimRandomly = ieSwim = null;
             Bob();
+            ieSwimRandomly = swimRandomly;
         }
     }
     
@@ -353,7 +357,7 @@ public class Cod : Prop {
             yield return StartCoroutine(CoPlayAnimation(swimOne));
         }
         for (int i = 0; i < numStrokes; i++) {
-            ieStroke = Stroke(new Vector2(X + strokeDistance, Y), moveSpeed, windUp);
+            ieStroke = Stroke(Vector2.MoveTowards(Position, destPosition, Mathf.Abs(strokeDistance)), moveSpeed, windUp);
             yield return StartCoroutine(ieStroke);
         }
         
