@@ -79,6 +79,7 @@ public class BurlyCapture : MonoBehaviour {
 		}
 		// Setting 0 restores normal real-time stepping.
 		Time.captureFramerate = 0;
+		BurlyCursor.disableSoftwareCursor = false;
 		isRecording = false;
 	}
 	

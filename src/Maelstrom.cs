@@ -86,8 +86,8 @@ public class Maelstrom : Prop {
 
 	public int LowestVisibleCurveRightIndex {
 		get {
-			for (int curveIndex = curvesLeft.Length - 1; curveIndex >= 0; curveIndex -= 1) {
-				if (curvesLeft[curveIndex].IsVisible) {
+			for (int curveIndex = curvesRight.Length - 1; curveIndex >= 0; curveIndex -= 1) {
+				if (curvesRight[curveIndex].IsVisible) {
 					return curveIndex;
 				}
 			}
@@ -225,11 +225,12 @@ public class Maelstrom : Prop {
 		atMin = true;
 		atMax = false;
 		// LateUpdate stops updating curves while collapsed, so these stay hidden until the
-		// maelstrom leaves that state.
+		// maelstrom leaves that state; counting them all hidden lets it show them again then.
 		for (int curveIndex = 0; curveIndex < curvesLeft.Length; curveIndex += 1) {
 			curvesLeft[curveIndex].Hide();
 			curvesRight[curveIndex].Hide();
 		}
+		numCurvesDisabled = numCurves;
 	}
 
 	void SetFillColor (Color newColor) {

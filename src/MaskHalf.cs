@@ -228,7 +228,7 @@ public class MaskHalf : Prop {
     public void SetToMin() {
         this.CancelMove();
 
-        this.LocalPosition = this.minPosition;
+        this.Position = this.minPosition;
     }
 
     public IEnumerator Grow(float moveSpeed) {

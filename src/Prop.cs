@@ -1042,9 +1042,9 @@ public class Prop : BurlyObject
             }
 
             float distanceRemaining = Vector2.Distance(currPosition, destPosition);
-            // Straight moves keep a constant speed from here. Example: 10 units in 2 seconds gives
-            // 5 units per second.
-            tempMoveSpeed = distanceRemaining / numSecs;
+            // Straight moves keep a constant speed from here over the time left. Example: 10 units
+            // in 2 seconds gives 5 units per second.
+            tempMoveSpeed = distanceRemaining / remainingTime;
             isMoving = true;
             movingToLocal = localMove;
 
@@ -1132,6 +1132,8 @@ public class Prop : BurlyObject
         {
             isShaking = true;
             shakeBackToStart = true;
+            // An earlier shake's offset is cleared, so a shake without the Y axis stays horizontal.
+            shakeAmount = Vector2.zero;
             // Runs until StopShaking, so a caller yielding on Shake is blocked until then. Each
             // pass of this loop is one leg. Outward legs pick a new random offset and return legs
             // negate the last one, so each pair of legs nets to zero.

@@ -109,8 +109,9 @@ public class SeaWater : Prop {
 		hasCalledStart = true;
 
 		// Replaces the Awake default with the water's current renderer color, so waterColor is the
-		// color the water was placed with.
-		if (water != null) {
+		// color the water was placed with. Water placed hidden keeps the default, so it still fades
+		// in to a visible color.
+		if (water != null && water.RendererColor.a > 0f) {
 			waterColor = water.RendererColor;
 		}
 
