@@ -612,7 +612,11 @@ public class FishingVillage : Room
 
 	private IEnumerator StopApproachingDoor(Door door)
     {
-		approachingDoor = false;
+		// A door left for another keeps the new door's approach flagged.
+		if (door == targetDoor)
+		{
+			approachingDoor = false;
+		}
 		// Drops the room that EnterRorbu started loading for this door.
 		SceneManager.UnloadScene(door.Destination);
 

@@ -71,8 +71,9 @@ public class FishingVillageTests : GameTest {
 			Program.Wait(5f);
 		}
 
-		// A second door tapped while the first still opens is the one entered.
+		// A second door tapped while the first still opens is the one entered, tapped again or not.
 		Program.Run("tap bakeryDoor");
+		Program.Run("tap blacksmitheryDoor");
 		Program.Run("tap blacksmitheryDoor");
 		Assert.True(Program.WaitForRoom("Blacksmithery", 30f), "the second door was not entered");
 		NoErrors();
