@@ -60,7 +60,7 @@ public class BurlyCamera : Prop {
 			
 			// The UI camera is static and is created only once.
 			if (uiCamera == null) {
-				uiCamera    = (UICamera)Instantiate(uiCameraPrefab);
+				uiCamera    = Instantiate(uiCameraPrefab);
 			}
 			if (BurlyEngine.Manager != null) {
 				BurlyEngine.Manager.InputManager.Setup(camera, uiCamera.Camera, BurlyMask.Manager);

@@ -227,8 +227,8 @@ public class FishingVillage : Room
 		{
 			// The fields are replaced by the clones, so later calls reach the scene instances
 			// rather than the serialized originals.
-			seagullFlock = (Prop)Instantiate(seagullFlock);
-			whale = (Prop)Instantiate(whale);
+			seagullFlock = Instantiate(seagullFlock);
+			whale = Instantiate(whale);
 			sun.Y += 120;
 			fgCloudsArrival.SetActive(false);
 		}
@@ -322,9 +322,9 @@ public class FishingVillage : Room
 			{
 				// Bottle, map and gradient exist only for this sequence, so they are cloned on
 				// demand.
-				bottle = (Bottle)Instantiate(bottle);
-				map = (Map)Instantiate(map);
-				texDXGradient = (GameObject)Instantiate(texDXGradient);
+				bottle = Instantiate(bottle);
+				map = Instantiate(map);
+				texDXGradient = Instantiate(texDXGradient);
 				StartCoroutine(Scene_MapNarrative());
 			}
 			else
@@ -586,7 +586,7 @@ public class FishingVillage : Room
 		{
 			if (i == 0)
 			{
-				seabirds[i] = (Seabird)Instantiate(seabirdPrefab,
+				seabirds[i] = Instantiate(seabirdPrefab,
 												   new Vector3(seabirdXPositions[i], RandomSeabirdY(), seabirdZ),
 												   Quaternion.identity);
 			}
@@ -594,7 +594,7 @@ public class FishingVillage : Room
 			{
 				// Each later bird sits 10 units deeper than the previous one, so the flock layers
 				// in a fixed depth order.
-				seabirds[i] = (Seabird)Instantiate(seabirdPrefab,
+				seabirds[i] = Instantiate(seabirdPrefab,
 												   new Vector3(seabirdXPositions[i], RandomSeabirdY(), seabirds[i - 1].Z + 10),
 												   Quaternion.identity);
 			}

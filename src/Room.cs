@@ -73,21 +73,21 @@ public class Room : Prop {
 			// engine below follow the same pattern.
 			mxMan    = MXMan.Manager;
 		} else {
-			mxMan    = (MXMan)Instantiate (mxMan);
+			mxMan    = Instantiate (mxMan);
 		}
 		
 		// sfxManager
 		if (SFXMan.Manager != null) {
 			sfxMan   = SFXMan.Manager;
 		} else {
-			sfxMan   = (SFXMan)Instantiate (sfxMan);
+			sfxMan   = Instantiate (sfxMan);
 		}
 		
 		// BurlyEngine
 		if (BurlyEngine.Manager != null) {
 			burlyEngine = BurlyEngine.Manager;
 		} else {
-			burlyEngine = (BurlyEngine)Instantiate(burlyEngine);
+			burlyEngine = Instantiate(burlyEngine);
 		}
 		// These come from the engine, so the engine must be resolved first.
 		burlyCurves  = burlyEngine.Curves;
@@ -154,7 +154,7 @@ public class Room : Prop {
 			} else {
 				// The copy is renamed, because Instantiate would otherwise append "(Clone)" to the
 				// name.
-				burlyMen = (BurlyMen)Instantiate (burlyMen);
+				burlyMen = Instantiate (burlyMen);
 				burlyMen.Name = "actor_BurlyMen";
 			}
 			// Reset first, then apply this room's starting scale and position.

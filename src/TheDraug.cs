@@ -813,7 +813,7 @@ public class TheDraug : Room
         {
 			currentZone = GetActorZone(collider);
 
-			if (actor == (Actor)draug)
+			if (actor == draug)
             {
 				// Make sure the burly men are not overlapping the race zone
 				if(currentZone == 0)
@@ -854,19 +854,19 @@ public class TheDraug : Room
 			// zone.
 			for(int i = currentZone; i < previousZone; i++)
             {
-				if(actor != (Actor)steadyBeard && GetActorZone(burlyColliders[0]) == i)
+				if(actor != steadyBeard && GetActorZone(burlyColliders[0]) == i)
                 {
 					StartCoroutine(FloatToWaypoint(steadyBeard, raceZones[i + 1].bounds.center.x + UnityEngine.Random.Range(movementRange[0], movementRange[1])));
 				}
-				else if(actor != (Actor)braveBeard && GetActorZone(burlyColliders[1]) == i)
+				else if(actor != braveBeard && GetActorZone(burlyColliders[1]) == i)
                 {
 					StartCoroutine(FloatToWaypoint(braveBeard, raceZones[i + 1].bounds.center.x + UnityEngine.Random.Range(movementRange[0], movementRange[1])));
 				}
-				else if(actor != (Actor)hastyBeard && GetActorZone(burlyColliders[2]) == i)
+				else if(actor != hastyBeard && GetActorZone(burlyColliders[2]) == i)
                 {
 					StartCoroutine(FloatToWaypoint(hastyBeard, raceZones[i + 1].bounds.center.x + UnityEngine.Random.Range(movementRange[0], movementRange[1])));
 				}
-				else if(actor != (Actor)draug && GetActorZone(draugCollider) == i)
+				else if(actor != draug && GetActorZone(draugCollider) == i)
 				{
 					StartCoroutine(FloatToWaypoint(draug, raceZones[i + 1].bounds.center.x - draugXOffset + UnityEngine.Random.Range(movementRange[0], movementRange[1])));
 				}
