@@ -178,8 +178,7 @@ public class BurlyCamera : Prop {
 			isPillarboxed   = true;
 			// For example, a 21:9 screen (2.333) with a 16:9 target gives width 1.778 / 2.333 ≈
 			// 0.762 and x ≈ 0.119, which centres the view.
-			float tempAspect    = desktopAspect / targetAspect;
-			float normScreenWidth = 1.0f / tempAspect;
+			float normScreenWidth = 1.0f / (desktopAspect / targetAspect);
 			
 			Rect tempRect   = camera.rect;
 			tempRect.width  = normScreenWidth;

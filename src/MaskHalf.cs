@@ -152,8 +152,7 @@ public class MaskHalf : Prop {
     }
 
     public void ResolutionUpdate() {
-        float extentsX = this.Extents.x;
-        extentsX = 815.0f;
+        float extentsX = 815.0f;
         // The half-width is converted to local units: 815 at a lossy scale of 2 becomes 407.5.
         if (!Mathf.Approximately(this.LossyScale.x, 1.0f)) {
             extentsX /= this.LossyScale.x;

@@ -166,8 +166,7 @@ public class Seabird : Prop {
 			}
 
 			// There's a 1/4 chance we will stop.
-			int randomNumber = Random.Range(0,4);
-			if(randomNumber == 0) {
+			if(Random.Range(0,4) == 0) {
 
 				// Turn off our flap animation.
 				PauseAnim();

@@ -284,8 +284,7 @@ public class TheMermaids : Room
 
         // In a test build the Inspector flag can force the post-intro state before roomState is
         // read below.
-        var inDebug = burlyEngine.TestBuild;
-        if (inDebug)
+        if (burlyEngine.TestBuild)
         {
             DebugOptions();
         }

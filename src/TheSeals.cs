@@ -1140,7 +1140,6 @@ public class TheSeals : Room
         // The spell's original spot is saved because the spell is moved to the origin on layer 5,
         // just above the water overlay; the seals' later positions are corrected by that saved y.
         var originalSpellPosition = spell.Position2D;
-        var originalSpellZ = spell.Z;
         spell.Layer = 5;
         spell.Position2D = Vector2.zero;
         spell.Z = waterOverlay.Z + 15f;
