@@ -109,7 +109,7 @@ public class LeviathanJaws : Prop {
 
 		// The slide starts only when the jaws are not already sliding or in place, so repeated
 		// calls don't stack coroutines. The slide speed is 75 units per second.
-		if (!leftJaw.IsMoving && !Mathf.Approximately(leftJaw.LocalX, -7f)) {
+		if (!leftJaw.IsMoving && !Mathf.Approximately(leftJaw.LocalX, leftJawDestination.x)) {
 			StartCoroutine(leftJaw.MoveToLocal(leftJawDestination, Vector2.Distance(leftJaw.LocalPosition2D, leftJawDestination) / (.5f * jawRotationSpeed)));
 			StartCoroutine(rightJaw.MoveToLocal(rightJawDestination, Vector2.Distance(rightJaw.LocalPosition2D, rightJawDestination) / (.5f * jawRotationSpeed)));
 		}
@@ -153,7 +153,7 @@ public class LeviathanJaws : Prop {
 				leftJaw.Rotation2D = minLeftRotation;
 				rightJaw.Rotation2D = minRightRotation;
 				// Once open, the jaws slide out to x of plus or minus 7 at 300 units per second.
-				if (!Mathf.Approximately(leftJaw.LocalX, -7f)) {
+				if (!Mathf.Approximately(leftJaw.LocalX, leftJawDestination.x)) {
 					StartCoroutine(leftJaw.MoveToLocal(leftJawDestination, Vector2.Distance(leftJaw.LocalPosition2D, leftJawDestination) / (2f * jawRotationSpeed)));
 					StartCoroutine(rightJaw.MoveToLocal(rightJawDestination, Vector2.Distance(rightJaw.LocalPosition2D, rightJawDestination) / (2f * jawRotationSpeed)));
 				}

@@ -214,14 +214,14 @@ public class Maelstrom : Prop {
 
 	public void SetToWide () {
 		leftHalf.X = maxX;
-		rightHalf.X = moveSpeed;
+		rightHalf.X = -maxX;
 		atMax = true;
 		atMin = false;
 	}
 
 	public void SetToCollapsed () {
 		leftHalf.X = minX;
-		rightHalf.X = -700f;
+		rightHalf.X = -minX;
 		atMin = true;
 		atMax = false;
 		// LateUpdate stops updating curves while collapsed, so these stay hidden until the

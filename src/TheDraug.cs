@@ -1320,7 +1320,7 @@ public class TheDraug : Room
 		}
 		else
 		{
-			StartCoroutine(braveBeard.WalkTo(new Vector2(157.310006f, braveBeard.Y)));
+			StartCoroutine(braveBeard.WalkTo(new Vector2(burlyDraugWaypoints[1].x, braveBeard.Y)));
 
 			float draugRevealLength = draug.GetAnimationLength("Draug-Reveal");
 			// Here too the music leads the reveal by 2.1333 s; the reveal starts when only its own

@@ -779,7 +779,7 @@ public class TheMermaids : Room
 
         StartCoroutine(camera.TransitionToColor(sunsetSkyColor, sunsetTime));
 
-        yield return new WaitForSeconds(6.0F);
+        yield return new WaitForSeconds(sunsetTime);
 
         mxMan.Play(mxStormcloudsForm, false);
 
