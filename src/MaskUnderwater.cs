@@ -100,8 +100,8 @@ public class MaskUnderwater : Prop {
     private float leftInnerStartY;
     private float rightInnerStartY;
     private float leftMaskTravelPct;
-    private float maskUnderwaterBGExtents;
-    private float spellGradientExtents;
+    private float maskUnderwaterBGWidth;
+    private float spellWidth;
     private float defaultAmbienceVolume = 0.75f;
     private MaskHalf leftMask;
     private MaskHalf rightMask;
@@ -118,8 +118,8 @@ public class MaskUnderwater : Prop {
         this.uiCamera = UICamera.Manager;
 
         // These widths turn target sizes into scale factors in ResolutionUpdate.
-        this.maskUnderwaterBGExtents = this.maskUnderwaterBG.Width;
-        this.spellGradientExtents = this.spell.Width;
+        this.maskUnderwaterBGWidth = this.maskUnderwaterBG.Width;
+        this.spellWidth = this.spell.Width;
 
         // Delegate equality compares target and method, so the new delegate in OnDestroy removes
         // this registration.
@@ -215,15 +215,15 @@ public class MaskUnderwater : Prop {
         }
 
         // Dividing by the authored width turns the screen size into a scale factor.
-        this.maskUnderwaterBG.LocalXScale = width / this.maskUnderwaterBGExtents;
-        this.maskUnderwaterBG.LocalYScale = this.uiCamera.Height / this.maskUnderwaterBGExtents;
+        this.maskUnderwaterBG.LocalXScale = width / this.maskUnderwaterBGWidth;
+        this.maskUnderwaterBG.LocalYScale = this.uiCamera.Height / this.maskUnderwaterBGWidth;
 
         this.maskTexture.Create();
         this.alphaMask.LocalXScale = width;
         this.alphaMask.LocalYScale = this.uiCamera.Height;
 
-        this.spell.LocalXScale = width / this.spellGradientExtents;
-        this.spell.LocalYScale = this.uiCamera.Height / this.spellGradientExtents;
+        this.spell.LocalXScale = width / this.spellWidth;
+        this.spell.LocalYScale = this.uiCamera.Height / this.spellWidth;
 
         this.maskCamera.targetTexture = this.maskTexture;
         this.maskCamera.orthographicSize = this.uiCamera.OrthographicSize;
