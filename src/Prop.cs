@@ -334,7 +334,7 @@ public class Prop : BurlyObject
     }
 
     /// <summary>
-    /// Performs cleanup after move has been completed or cancelled
+    /// Performs cleanup after move has been completed
     /// </summary>
     protected void MoveComplete(IEnumerator OnComplete, bool callRest = false)
     {
@@ -1033,7 +1033,7 @@ public class Prop : BurlyObject
             Vector2 currPosition;
             if (animCurve != null)
             {
-                currPosition = Vector2.Lerp(startPosition, destPosition, animCurve.Evaluate(currTime / moveTime));//starting position, when we start or restart moving (current time passed in is currently always 0)
+                currPosition = Vector2.Lerp(startPosition, destPosition, animCurve.Evaluate(currTime / moveTime));//starting position, when we start or restart moving
             }
 
             else
@@ -1701,7 +1701,7 @@ public class Prop : BurlyObject
     }
 
     /// <summary>
-    /// Coroutine method for CoScale
+    /// Coroutine method for ScaleTo
     /// </summary>
     /// <returns>
     /// The scale.

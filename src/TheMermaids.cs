@@ -13,9 +13,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Members such as camera, burlyMask, inputMan, mxMan, dxMan and stateMan are used here but not
-/// declared here, so they come from Room. The SerializeField references below are scene objects and
-/// clips assigned in the Unity Inspector.
+/// Members such as camera, burlyMask, inputMan, mxMan, dxMan and stateMan come from Room. The
+/// SerializeField references below are scene objects and clips assigned in the Unity Inspector.
 /// </summary>
 public class TheMermaids : Room
 {
@@ -242,8 +241,8 @@ public class TheMermaids : Room
     {
         base.Start();
 
-        // The three values derived here all read mermaids[0], so the array must not be empty when
-        // Start runs.
+        // The spacing derived here reads mermaids[0], so the array must not be empty when Start
+        // runs.
         distanceBetweenMermaids += mermaids[0].Width;
         halfDistanceBetweenMermaids = distanceBetweenMermaids * 0.5F;
         lastMermaidIndex = mermaids.Length - 1;
